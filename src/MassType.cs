@@ -1,0 +1,18 @@
+namespace Garvelix.Aviation
+{
+	/// <summary>
+	/// Specifies a mass type.
+	/// </summary>
+	public enum MassType
+	{
+		/// <summary>
+		/// Kilograms.
+		/// </summary>
+		Kilograms = 0,
+		
+		/// <summary>
+		/// Pounds.
+		/// </summary>
+		Pounds = 1
+	}
+}
