@@ -3,13 +3,6 @@ using System.Collections.Generic;
 
 namespace Garvelix.Aviation
 {
-	public enum MessageSeverity
-	{
-		Information,
-		Warning,
-		Error
-	}
-
 	/// <summary>
 	/// Messages are added under SyncRoot; events fire outside the lock so handlers may read the log
 	/// without deadlocking.
