@@ -173,7 +173,7 @@ namespace Garvelix.Aviation
         {
             // An empty array yields a region built from a single fixed position rather than null.
             if (routeData.Length == 0)
-                return new EarthClippingRegion(EarthPosition.SkyDemon);
+                return new EarthClippingRegion(EarthPosition.PelroZo);
             
             EarthClippingRegion bounds = null;
             foreach (CourseBase course in routeData)

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Garvelix.Mapping;
-using Garvelix.Mapping.Geometry;
 using System.IO;
 
 namespace Garvelix.Aviation.Loaders
