@@ -72,8 +72,8 @@ namespace Garvelix.Aviation.Weather
         {
             string text = this.FriendlyCoverage;
 
-            // The type is left out of the text only for None, because FriendlyType throws for it.
-            if (this.Type != CloudType.None)
+            // The type is left out of the text when it is not known.
+            if (this.Type != CloudType.Unknown)
             {
                 text = text + " " + this.FriendlyType;
             }
