@@ -367,7 +367,7 @@ namespace Garvelix.Aviation
 			// one of the two view ranges.
 			if (Clipping == TerrainClipping.WorldViewOnly && scale <= 3000000)
 				return true;
-			else if (Clipping == TerrainClipping.HighDetailOnly && scale > 3000000)
+			else if (Clipping == TerrainClipping.LocalViewOnly && scale > 3000000)
 				return true;
 
 			// Only test if we're big enough

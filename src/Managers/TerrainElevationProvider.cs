@@ -1,0 +1,102 @@
+namespace Garvelix.Aviation.Managers
+{
+	using System;
+	using System.IO;
+
+	using Garvelix.Mapping;
+
+	/// <summary>
+	/// The terrain elevation of the terrain folder: SRTM30 tiles (.DEM) for the world and, where
+	/// installed, SRTM3 tiles (.hgt) for detail. The folder is watched, so tiles added or removed
+	/// while the program runs are used and TerrainDataAvailabilityChanged is raised.
+	/// </summary>
+	public class TerrainElevationProvider : IDisposable
+	{
+		MessageLog messageLog;
+		Srtm30Dem srtm30;
+		Srtm3Dem srtm3;
+		FileSystemWatcher watcher;
+
+		public event EventHandler TerrainDataAvailabilityChanged;
+
+		public TerrainElevationProvider(MessageLog messageLog, string dataPath)
+		{
+			this.messageLog = messageLog;
+			this.srtm30 = new Srtm30Dem(dataPath);
+			this.srtm3 = new Srtm3Dem(dataPath);
+			if (FileSystem.DirectoryExists(dataPath))
+			{
+				this.watcher = new FileSystemWatcher(dataPath);
+				this.watcher.Created += this.OnTerrainFilesChanged;
+				this.watcher.Deleted += this.OnTerrainFilesChanged;
+				this.watcher.Changed += this.OnTerrainFilesChanged;
+				this.watcher.Renamed += this.OnTerrainFilesChanged;
+				this.watcher.EnableRaisingEvents = true;
+			}
+		}
+
+		public Srtm30Dem Srtm30
+		{
+			get { return this.srtm30; }
+		}
+
+		public Srtm3Dem Srtm3
+		{
+			get { return this.srtm3; }
+		}
+
+		/// <summary>
+		/// The elevation in feet from an SRTM3 tile where one covers the position, else from
+		/// SRTM30; NaN where neither has data.
+		/// </summary>
+		public double GetPreciseElevationFeet(EarthPosition position)
+		{
+			if (this.srtm3.IsTileInstalled(position))
+			{
+				double result = this.srtm3.GetInterpolatedElevationFeet(position);
+				if (!double.IsNaN(result))
+					return result;
+			}
+			return this.srtm30.GetInterpolatedElevationFeet(position);
+		}
+
+		/// <summary>
+		/// Rounds an elevation to the nearest 10 feet, as charts give it; NaN stays NaN.
+		/// </summary>
+		public static double SimplifyElevation(double elevationFeet)
+		{
+			return Math.Round(elevationFeet / 10.0) * 10.0;
+		}
+
+		/// <summary>
+		/// A provider for reading many elevations around a tile centre, at the detail that the
+		/// spacing of the readings (in arc minutes) calls for.
+		/// </summary>
+		public InterpolatedTerrainElevationProvider CreateInterpolatedProvider(EarthPosition tileCentre, double arcSpacingMinutes)
+		{
+			return new InterpolatedTerrainElevationProvider(this, tileCentre, arcSpacingMinutes);
+		}
+
+		void OnTerrainFilesChanged(object sender, FileSystemEventArgs e)
+		{
+			this.srtm30.NotifyTerrainDataAvailabilityChanged();
+			this.srtm3.NotifyTerrainDataAvailabilityChanged();
+			if (this.messageLog != null)
+				this.messageLog.ShowMessage(new Message("Terrain data changed: " + e.Name, MessageSeverity.Information));
+			EventHandler handler = this.TerrainDataAvailabilityChanged;
+			if (handler != null)
+				handler(this, EventArgs.Empty);
+		}
+
+		public void Dispose()
+		{
+			if (this.watcher != null)
+			{
+				this.watcher.Dispose();
+				this.watcher = null;
+			}
+			this.srtm30.Dispose();
+			this.srtm3.Dispose();
+		}
+	}
+}
