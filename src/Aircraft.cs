@@ -1027,7 +1027,7 @@ namespace Garvelix.Aviation
         {
             FormattingOptions fo = CreateFuelFormatting();
             // Any measurement type other than LiquidVolume is labelled with mass units here.
-            String str = this.FuelMeasurementType == FuelMeasurementType.LiquidVolume ? fo.GetLiquidVolumeUnits() : fo.GetMassUnits();
+            String str = this.FuelMeasurementType == FuelMeasurementType.Volume ? fo.GetLiquidVolumeUnits() : fo.GetMassUnits();
             return str;
         }
 

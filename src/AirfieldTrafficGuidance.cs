@@ -55,7 +55,7 @@ namespace Garvelix.Aviation
             foreach (Entity detail in airfield.MappedEntities)
             {
                 AirfieldTrafficGuidance circuit = detail as AirfieldTrafficGuidance;
-                if (circuit != null && circuit.GuidanceType == AirfieldTrafficGuidanceType.Circuit)
+                if (circuit != null && circuit.GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram)
                 {
                     yield return circuit;
                 }
@@ -146,7 +146,7 @@ namespace Garvelix.Aviation
             bool useSecondary = this.TrafficLevels.Length > 0 ? true : false;
             foreach (AirfieldTrafficGuidanceLevel level in this.TrafficLevels)
             {
-                if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.FixedWing) == AirfieldTrafficGuidanceTrafficType.FixedWing || level.Traffic == AirfieldTrafficGuidanceTrafficType.Unspecified)
+                if ((level.Traffic & AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft) == AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft || level.Traffic == AirfieldTrafficGuidanceTrafficType.Unspecified)
                 {
                     useSecondary = false;
                     break;
@@ -161,7 +161,7 @@ namespace Garvelix.Aviation
         /// </summary>
         public PolygonDirection GetCircuitDirection()
         {
-            if (this.GuidanceType != AirfieldTrafficGuidanceType.Circuit)
+            if (this.GuidanceType != AirfieldTrafficGuidanceType.CircuitDiagram)
             {
                 throw new InvalidOperationException();
             }
@@ -246,7 +246,7 @@ namespace Garvelix.Aviation
         {
             // Exactly two points means the pattern is built from the runway heading rather than
             // drawn out.
-            get { return GuidanceType == AirfieldTrafficGuidanceType.Circuit && Geometry.GetPoints().Length == 2; }
+            get { return GuidanceType == AirfieldTrafficGuidanceType.CircuitDiagram && Geometry.GetPoints().Length == 2; }
         }
 
         public AirfieldTrafficGuidanceType GuidanceType

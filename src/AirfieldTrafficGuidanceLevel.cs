@@ -53,27 +53,27 @@ namespace Garvelix.Aviation
             {
                 List<string> traffics = new List<string>();
 
-                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.AutoGyro) == AirfieldTrafficGuidanceTrafficType.AutoGyro)
+                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.AutoGyros) == AirfieldTrafficGuidanceTrafficType.AutoGyros)
                 {
                     traffics.Add("Auto Gyros");
                 }
 
-                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Helicopter) == AirfieldTrafficGuidanceTrafficType.Helicopter)
+                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Helicopters) == AirfieldTrafficGuidanceTrafficType.Helicopters)
                 {
                     traffics.Add("Helicopters");
                 }
 
-                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Glider) == AirfieldTrafficGuidanceTrafficType.Glider)
+                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Gliders) == AirfieldTrafficGuidanceTrafficType.Gliders)
                 {
                     traffics.Add("Gliders");
                 }
 
-                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Microlight) == AirfieldTrafficGuidanceTrafficType.Microlight)
+                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.Microlights) == AirfieldTrafficGuidanceTrafficType.Microlights)
                 {
                     traffics.Add("Microlights");
                 }
 
-                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.FixedWing) == AirfieldTrafficGuidanceTrafficType.FixedWing)
+                if ((this.Traffic & AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft) == AirfieldTrafficGuidanceTrafficType.NormalPoweredAircraft)
                 {
                     traffics.Add("Fixed-Wing");
                 }

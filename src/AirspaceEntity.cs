@@ -429,7 +429,7 @@ namespace Garvelix.Aviation
             {
                 information.Add(new KeyValuePair<string, string>("Ident", Identifier));
             }
-            if( Classification != AirspaceClassification.None ) information.Add(
+            if( Classification != AirspaceClassification.Unknown ) information.Add(
                 new KeyValuePair<string, string>("Class", Obstruction.GetFriendlyEnum(typeof(AirspaceClassification), Classification)));
             if (Active != AirspaceActive.Unknown) information.Add(
                 new KeyValuePair<string, string>("Active", GetFriendlyActive()));
@@ -533,7 +533,7 @@ namespace Garvelix.Aviation
                 switch (Type)
                 {
                     case AirspaceType.CtrCta:
-                        if (Classification == AirspaceClassification.None) return "Controlled Airspace";
+                        if (Classification == AirspaceClassification.Unknown) return "Controlled Airspace";
                         return "Class " + Obstruction.GetFriendlyEnum(typeof(AirspaceClassification), Classification);
                     case AirspaceType.Airway: return "Airway";
                     case AirspaceType.DangerArea: return "Danger Area";

@@ -500,7 +500,7 @@ namespace Garvelix.Aviation
 						if (entityPackage != null)
 						{
 							package.EntityPackages.Add(entityPackage);
-							SkyDemonAction action = this.GenerateAddDataDelegate(entityPackage, true);
+							PelroZoAction action = this.GenerateAddDataDelegate(entityPackage, true);
 							if (action != null)
 							{
 								this.host.EnqueueOperation(action, false);
@@ -514,17 +514,17 @@ namespace Garvelix.Aviation
 
 		public void BackgroundLoadStatusStart(string status)
 		{
-			this.host.EnqueueOperation(new SkyDemonAction(delegate { this.SetBackgroundLoadingStatus(true, status); }), false);
+			this.host.EnqueueOperation(new PelroZoAction(delegate { this.SetBackgroundLoadingStatus(true, status); }), false);
 		}
 		
 		public void BackgroundLoadStatusUpdate(string status)
 		{
-			this.host.EnqueueOperation(new SkyDemonAction(delegate { this.SetBackgroundLoadingStatus(true, status); }), false);
+			this.host.EnqueueOperation(new PelroZoAction(delegate { this.SetBackgroundLoadingStatus(true, status); }), false);
 		}
 		
 		public void BackgroundLoadStatusFinish()
 		{
-			this.host.EnqueueOperation(new SkyDemonAction(delegate { this.SetBackgroundLoadingStatus(false, string.Empty); }), false);
+			this.host.EnqueueOperation(new PelroZoAction(delegate { this.SetBackgroundLoadingStatus(false, string.Empty); }), false);
 		}
 
 
@@ -585,7 +585,7 @@ namespace Garvelix.Aviation
 		/// </summary>
 		void AnalyseCharts()
 		{
-			SkyDemonAction lastAction = null;
+			PelroZoAction lastAction = null;
 
 			this.BackgroundLoadStatusStart(string.Empty);
 			if (this.loadingChartsInitial)
@@ -602,12 +602,12 @@ namespace Garvelix.Aviation
 				}
 
 				if (worldPackage != null) {
-					this.host.EnqueueOperation(new SkyDemonAction(delegate { this.GeographyManager.AddWorldTerrain(worldPackage); }), false);
+					this.host.EnqueueOperation(new PelroZoAction(delegate { this.GeographyManager.AddWorldTerrain(worldPackage); }), false);
 				}
 			} 
 			
 			// measure performance of the recent chart loading
-			this.host.EnqueueOperation(new SkyDemonAction(delegate { startTime =  Environment.TickCount; }), false);
+			this.host.EnqueueOperation(new PelroZoAction(delegate { startTime =  Environment.TickCount; }), false);
 
 			bool anyChartsLoaded = false;
 			if (this.LoadAllChartsOnStartup)
@@ -653,7 +653,7 @@ namespace Garvelix.Aviation
 				// PopulateRadioServices runs after the queued add operations, because operations
 				// run in the order they are enqueued, so every aerodrome and airspace is already
 				// in place.
-				this.host.EnqueueOperation(lastAction ?? (lastAction = new SkyDemonAction(delegate {
+				this.host.EnqueueOperation(lastAction ?? (lastAction = new PelroZoAction(delegate {
 					this.AirspaceManager.PopulateRadioServices(this.WaypointManager.AerodromeManager, false);
 
 					this.OnPackagesChanged(EventArgs.Empty);
@@ -661,7 +661,7 @@ namespace Garvelix.Aviation
 			}
 
 			// measure performance of the chart loading
-			this.host.EnqueueOperation(new SkyDemonAction(delegate {this.startTime = Environment.TickCount - this.startTime; Console.WriteLine("charts: " + this.startTime);}), false);
+			this.host.EnqueueOperation(new PelroZoAction(delegate {this.startTime = Environment.TickCount - this.startTime; Console.WriteLine("charts: " + this.startTime);}), false);
 
 			if (this.loadingChartsInitial) {
 				// Custom data is read only on the first load; later changes to it go through
@@ -821,7 +821,7 @@ namespace Garvelix.Aviation
 			foreach (EntityPackageBase p in package.EntityPackages) {
 				// With add false the same delegate removes what it added, so unloading mirrors
 				// loading one entity package at a time.
-				SkyDemonAction action = this.GenerateAddDataDelegate(p, false);
+				PelroZoAction action = this.GenerateAddDataDelegate(p, false);
 				if (onBackgroundThread) {
 					this.host.EnqueueOperation(action, false);
 				} else {
@@ -837,7 +837,7 @@ namespace Garvelix.Aviation
 
 			// Passes true rather than false, unlike the status and load operations; the meaning of
 			// that flag belongs to the host.
-			this.host.EnqueueOperation(new SkyDemonAction(delegate { this.OnPackagesChanged(EventArgs.Empty); }), true);
+			this.host.EnqueueOperation(new PelroZoAction(delegate { this.OnPackagesChanged(EventArgs.Empty); }), true);
 		}
 
 
@@ -851,7 +851,7 @@ namespace Garvelix.Aviation
 
 			inputStream.Seek(headers.HeaderSize, SeekOrigin.Begin);
 			IEnumerable<SkyDataPackedFile> list = SkyDataManager.ReadFilesFromStream(inputStream, parent);
-			List<SkyDemonAction> outerLoadQueue = new List<SkyDemonAction>();
+			List<PelroZoAction> outerLoadQueue = new List<PelroZoAction>();
 			foreach (SkyDataPackedFile file in list)
 			{
 				// Files the host rejects are skipped, and the other files in the package still
@@ -861,13 +861,13 @@ namespace Garvelix.Aviation
 
 				// Memory streams are read with the Memory type, for example a chart given to
 				// LoadChart from a buffer rather than from disk.
-				PackedFileStreamType streamType = inputStream is FileStream ? PackedFileStreamType.File : PackedFileStreamType.Memory;
+				PackedFileStreamType streamType = inputStream is FileStream ? PackedFileStreamType.Disk : PackedFileStreamType.Memory;
 				Stream fileStream = SkyDataManager.ReadFileFromStream(inputStream, file, streamType);
 				EntityPackageBase dataPackage = this.ProcessDataFile(file, file.Filename, fileStream, false);
 				fileStream.Close();
 				if (dataPackage != null)
 				{
-					SkyDemonAction item = this.GenerateAddDataDelegate(dataPackage, true);
+					PelroZoAction item = this.GenerateAddDataDelegate(dataPackage, true);
 					if (item != null)
 					{
 						package.EntityPackages.Add(dataPackage);
@@ -891,22 +891,22 @@ namespace Garvelix.Aviation
 				this.packages.Add(package);
 			}
 			if (triggerPackagesChangedEvent) {
-				this.host.EnqueueOperation(new SkyDemonAction(delegate { this.OnPackagesChanged(EventArgs.Empty); }), true);
+				this.host.EnqueueOperation(new PelroZoAction(delegate { this.OnPackagesChanged(EventArgs.Empty); }), true);
 			}
 
 			return package;
 		}
 
-		void EnqueueQueue(List<SkyDemonAction> queue)
+		void EnqueueQueue(List<PelroZoAction> queue)
 		{
-			SkyDemonAction[] queueArray = queue.ToArray();
+			PelroZoAction[] queueArray = queue.ToArray();
 			// The array is copied before the clear because the delegate runs later on the host and
 			// must not see the list emptied.
 			queue.Clear();
-			this.host.EnqueueOperation(new SkyDemonAction(delegate
+			this.host.EnqueueOperation(new PelroZoAction(delegate
 			{
 				this.MapData.BeginChanges();
-				foreach (SkyDemonAction a in queueArray)
+				foreach (PelroZoAction a in queueArray)
 				{
 					a();
 				}
@@ -920,16 +920,16 @@ namespace Garvelix.Aviation
 		/// before the wider .SKG match. A geography package whose name ends in none of these
 		/// suffixes falls through and gets null.
 		/// </summary>
-		SkyDemonAction GenerateAddDataDelegate(EntityPackageBase dataPackage, bool add)
+		PelroZoAction GenerateAddDataDelegate(EntityPackageBase dataPackage, bool add)
 		{
-			SkyDemonAction pointGeographyAction = null;
-			SkyDemonAction localLandGeographyAction = null;
-			SkyDemonAction geographyAction = null;
+			PelroZoAction pointGeographyAction = null;
+			PelroZoAction localLandGeographyAction = null;
+			PelroZoAction geographyAction = null;
 
 			EntityPackage<PointGeography> pointsGeographyPackage = dataPackage as EntityPackage<PointGeography>;
 			if (pointsGeographyPackage != null)
 			{
-				return (pointGeographyAction ?? (pointGeographyAction = new SkyDemonAction(delegate { if (add) { this.PointGeographyManager.AddPackage(pointsGeographyPackage); } else { this.PointGeographyManager.RemovePackage(pointsGeographyPackage); } })));
+				return (pointGeographyAction ?? (pointGeographyAction = new PelroZoAction(delegate { if (add) { this.PointGeographyManager.AddPackage(pointsGeographyPackage); } else { this.PointGeographyManager.RemovePackage(pointsGeographyPackage); } })));
 			}
 
 			EntityPackage<GeographyEntity> geographyPackage = dataPackage as EntityPackage<GeographyEntity>;
@@ -937,66 +937,66 @@ namespace Garvelix.Aviation
 			{
 				if (dataPackage.Filename.EndsWith(".LAND.SKG", StringComparison.InvariantCultureIgnoreCase))
 				{
-					return (localLandGeographyAction ?? (localLandGeographyAction = new SkyDemonAction(delegate { if (add) { this.GeographyManager.AddLocalTerrain(geographyPackage); } else { this.GeographyManager.RemoveLocalTerrain(geographyPackage); } })));
+					return (localLandGeographyAction ?? (localLandGeographyAction = new PelroZoAction(delegate { if (add) { this.GeographyManager.AddLocalTerrain(geographyPackage); } else { this.GeographyManager.RemoveLocalTerrain(geographyPackage); } })));
 				}
 				else if (dataPackage.Filename.EndsWith(".SKG", StringComparison.InvariantCultureIgnoreCase) || dataPackage.Filename.EndsWith(".SKG2", StringComparison.InvariantCultureIgnoreCase))
 				{
-					return (geographyAction ?? (geographyAction = new SkyDemonAction(delegate { if (add) { this.GeographyManager.AddPackage(geographyPackage); } else { this.GeographyManager.RemovePackage(geographyPackage); } })));
+					return (geographyAction ?? (geographyAction = new PelroZoAction(delegate { if (add) { this.GeographyManager.AddPackage(geographyPackage); } else { this.GeographyManager.RemovePackage(geographyPackage); } })));
 				}
 			}
 
 			EntityPackage<SpotElevation> spotElevationPackage = dataPackage as EntityPackage<SpotElevation>;
 			if (spotElevationPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.SpotElevationManager.AddPackage(spotElevationPackage); } else { this.SpotElevationManager.RemovePackage(spotElevationPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.SpotElevationManager.AddPackage(spotElevationPackage); } else { this.SpotElevationManager.RemovePackage(spotElevationPackage); } });
 			}
 
 			EntityPackage<AirspaceEntity> airspacePackage = dataPackage as EntityPackage<AirspaceEntity>;
 			if (airspacePackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.AirspaceManager.AddPackage(airspacePackage); } else { this.AirspaceManager.RemovePackage(airspacePackage); } });
+				return new PelroZoAction(delegate { if (add) { this.AirspaceManager.AddPackage(airspacePackage); } else { this.AirspaceManager.RemovePackage(airspacePackage); } });
 			}
 
 			ExtraDataPackage<Airway> airwayPackage = dataPackage as ExtraDataPackage<Airway>;
 			if (airwayPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.AirwayManager.AddPackage(airwayPackage); } else { this.AirwayManager.RemovePackage(airwayPackage); } } );
+				return new PelroZoAction(delegate { if (add) { this.AirwayManager.AddPackage(airwayPackage); } else { this.AirwayManager.RemovePackage(airwayPackage); } } );
 			}
 
 			EntityPackage<Aerodrome> airfieldPackage = dataPackage as EntityPackage<Aerodrome>;
 			if (airfieldPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.WaypointManager.AerodromeManager.AddPackage(airfieldPackage); } else { this.WaypointManager.AerodromeManager.RemovePackage(airfieldPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.WaypointManager.AerodromeManager.AddPackage(airfieldPackage); } else { this.WaypointManager.AerodromeManager.RemovePackage(airfieldPackage); } });
 			}
 
 			EntityPackage<Obstruction> obstructionPackage = dataPackage as EntityPackage<Obstruction>;
 			if (obstructionPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.ObstructionManager.AddPackage(obstructionPackage); } else { this.ObstructionManager.RemovePackage(obstructionPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.ObstructionManager.AddPackage(obstructionPackage); } else { this.ObstructionManager.RemovePackage(obstructionPackage); } });
 			}
 
 			EntityPackage<Town> townPackage = dataPackage as EntityPackage<Town>;
 			if (townPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.WaypointManager.TownManager.AddPackage(townPackage); } else { this.WaypointManager.TownManager.RemovePackage(townPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.WaypointManager.TownManager.AddPackage(townPackage); } else { this.WaypointManager.TownManager.RemovePackage(townPackage); } });
 			}
 
 			EntityPackage<RadioAid> radioAidPackage = dataPackage as EntityPackage<RadioAid>;
 			if (radioAidPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.WaypointManager.RadioAidManager.AddPackage(radioAidPackage); } else { this.WaypointManager.RadioAidManager.RemovePackage(radioAidPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.WaypointManager.RadioAidManager.AddPackage(radioAidPackage); } else { this.WaypointManager.RadioAidManager.RemovePackage(radioAidPackage); } });
 			}
 
 			EntityPackage<VisualReportingPoint> visualReportingPointPackage = dataPackage as EntityPackage<VisualReportingPoint>;
 			if (visualReportingPointPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.WaypointManager.VisualReportingPointManager.AddPackage(visualReportingPointPackage); } else { this.WaypointManager.VisualReportingPointManager.RemovePackage(visualReportingPointPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.WaypointManager.VisualReportingPointManager.AddPackage(visualReportingPointPackage); } else { this.WaypointManager.VisualReportingPointManager.RemovePackage(visualReportingPointPackage); } });
 			}
 
 			EntityPackage<InstrumentReportingPoint> instrumentReportingPointPackage = dataPackage as EntityPackage<InstrumentReportingPoint>;
 			if (instrumentReportingPointPackage != null)
 			{
-				return new SkyDemonAction(delegate { if (add) { this.WaypointManager.InstrumentReportingPointManager.AddPackage(instrumentReportingPointPackage); } else { this.WaypointManager.InstrumentReportingPointManager.RemovePackage(instrumentReportingPointPackage); } });
+				return new PelroZoAction(delegate { if (add) { this.WaypointManager.InstrumentReportingPointManager.AddPackage(instrumentReportingPointPackage); } else { this.WaypointManager.InstrumentReportingPointManager.RemovePackage(instrumentReportingPointPackage); } });
 			}
 
 			return null;

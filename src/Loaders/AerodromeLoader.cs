@@ -1159,7 +1159,7 @@ namespace Garvelix.Aviation.Loaders
 					// otherwise accept any value.
 					if (!Enum.IsDefined(typeof(AirfieldSpotEntityType), entityType))
 					{
-						throw new NotSupportedException("This file contains data from a newer version of SkyDemon so it cannot be loaded.");
+						throw new NotSupportedException("This file contains data from a newer version of PelroZo so it cannot be loaded.");
 					}
 
 					entityPosition = EarthPosition.Parse(node.Attributes["Position"].Value);
@@ -1298,7 +1298,7 @@ namespace Garvelix.Aviation.Loaders
 
 				default:
 					// An unknown detail type throws here, whereas the binary reader stops quietly.
-					throw new NotSupportedException("This file contains data from a newer version of SkyDemon so it cannot be loaded.");
+					throw new NotSupportedException("This file contains data from a newer version of PelroZo so it cannot be loaded.");
 			}
 		}
 

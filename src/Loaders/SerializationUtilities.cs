@@ -14,7 +14,7 @@ namespace Garvelix.Aviation.Loaders
 		/// </summary>
 		/// <param name="ie">The target enumerable.</param>
 		/// <returns>The number of elements in the target enumerable.</returns>
-		public static int GetEnumCount(IEnumerable ie)
+		public static int GetEnumCount(this IEnumerable ie)
 		{
 			int count = 0;
 			// The enumerator is not disposed, and a sequence that never ends will keep this loop
@@ -31,7 +31,7 @@ namespace Garvelix.Aviation.Loaders
 		/// <typeparam name="T">The element type.</typeparam>
 		/// <param name="ie">The target enumerable.</param>
 		/// <returns>The number of elements in the target enumerable.</returns>
-		public static int GetEnumCount<T>(IEnumerable<T> ie)
+		public static int GetEnumCount<T>(this IEnumerable<T> ie)
 		{
 			// Arrays and lists report their count directly, which avoids a full enumeration; any
 			// other sequence is walked once from start to end.
@@ -55,7 +55,7 @@ namespace Garvelix.Aviation.Loaders
 		/// <param name="value">The target value.</param>
 		/// <returns>A <see langword="string"/> representation of <paramref name="value"/>.</returns>
 		
-		public static string ConvertToString(float value)
+		public static string ConvertToString(this float value)
 		{
 			return ConvertToString(value, 2);
 		}
@@ -102,7 +102,7 @@ namespace Garvelix.Aviation.Loaders
 		/// <param name="value">The target value.</param>
 		/// <returns>A <see langword="string"/> representation of <paramref name="value"/>.</returns>
 
-		public static string ConvertToString(double value)
+		public static string ConvertToString(this double value)
 		{
 			// NaN is caught before delegating because the two-argument overload has no NaN check
 			// of its own.

@@ -62,14 +62,9 @@ namespace Garvelix.Aviation.Managers
         {
             foreach (Airway airway in airways)
             {
-                // Skip waypoints, which are also loaded into the airway manager due to their structure
-                if (airway.SegmentGroups[0].FirstSegment.Type < AirwaySegmentType.ManagedAirspace ||
-                    airway.SegmentGroups[0].FirstSegment.Type > AirwaySegmentType.VirtualOrbitalAirspace)
+                if (airway.Identifier == designator)
                 {
-                    if (airway.Identifier == designator)
-                    {
-                        yield return airway;
-                    }
+                    yield return airway;
                 }
             }
         }
@@ -101,15 +96,15 @@ namespace Garvelix.Aviation.Managers
             {
                 foreach (AirwaySegmentGroup segmentGroup in airway.SegmentGroups)
                 {
-                    // Check if this is a virtual airspace segment that creates its own entity
-                    if (segmentGroup.Type >= AirwaySegmentType.SolidCircle)
+                    // Routes (helicopter, VFR, ATS, military and GAFOR) are drawn as lines of their own
+                    if (segmentGroup.Type >= AirwayType.HeliRoute && segmentGroup.Type <= AirwayType.GaforRoute)
                     {
                         AirwaySegmentGroupEntity entity = new AirwaySegmentGroupEntity(segmentGroup);
                         segmentGroupList.Add(entity);
                     }
 
-                    // Check if this is a sector that isn't embedded and should hence be loaded like a seperate airspace
-                    if (segmentGroup.Type >= AirwaySegmentType.Ellipse && segmentGroup.Type <= AirwaySegmentType.PartialEllipse &&
+                    // The corridor of a class A to E airway that isn't embedded is loaded as a seperate airspace
+                    if (((segmentGroup.Type >= AirwayType.ClassA && segmentGroup.Type <= AirwayType.ClassE) || segmentGroup.Type == AirwayType.ClassETmz) &&
                         !segmentGroup.IsEmbedded)
                     {
                         AirspaceEntity entity = segmentGroup.GetAirspace();

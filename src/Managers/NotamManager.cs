@@ -284,7 +284,7 @@ namespace Garvelix.Aviation.Managers
             // Check date options
             bool passesDate = notam.EffectiveDate < this.mappingOptions.MaxDate && (notam.UntilDate >= this.mappingOptions.MinDate || notam.UntilEstimated == true);
 
-            bool passesScope = (notam.Scope2 != NotamScope2.NotDesignated && notam.Scope2 != NotamScope2.Checklist);
+            bool passesScope = (notam.Scope2 != NotamScope2.Unknown && notam.Scope2 != NotamScope2.Checklist);
 
             bool passesSize = true;
 

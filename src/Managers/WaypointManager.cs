@@ -83,9 +83,9 @@ namespace Garvelix.Aviation.Managers
                 Aerodrome a = w as Aerodrome;
                 if (a != null)
                 {
-                    interesting = (a.UsageType == AirfieldOwnership.Regional ||
+                    interesting = (a.UsageType == AirfieldOwnership.Civilian ||
                         a.UsageType == AirfieldOwnership.Military || a.IcaoEntity != null) &&
-                        (a.TrafficType == AirfieldPrimaryTrafficType.Controlled ||
+                        (a.TrafficType == AirfieldPrimaryTrafficType.Airfield ||
                         a.TrafficType == AirfieldPrimaryTrafficType.Heliport ||
                         a.TrafficType == AirfieldPrimaryTrafficType.SeaplaneBase);
                 }
@@ -98,9 +98,9 @@ namespace Garvelix.Aviation.Managers
 
                 // Towns
                 Town t = w as Town;
-                // Relies on the TownImportance ordering: LargeTown and every value numerically
+                // Relies on the TownImportance ordering: ShowBelow350k and every value numerically
                 // below it count as interesting.
-                if (t != null && (int)t.Importance <= (int)TownImportance.LargeTown) interesting = true;
+                if (t != null && (int)t.Importance <= (int)TownImportance.ShowBelow350k) interesting = true;
 
                 // Navaids
                 RadioAid r = w as RadioAid;
@@ -360,11 +360,11 @@ namespace Garvelix.Aviation.Managers
             {
                 lock (this.townManager.sync)
                 {
-                    // Towns below Island importance are yielded first, then the rest, in two
+                    // Towns below ShowBelow250k importance are yielded first, then the rest, in two
                     // passes under one lock. First-match consumers such as ResolveWaypoint and
                     // tie-breaking in FindNearest therefore prefer the more important towns.
-                    foreach (Town waypoint in this.townManager) if (waypoint.Importance < TownImportance.Island) yield return waypoint;
-                    foreach (Town waypoint in this.townManager) if (waypoint.Importance >= TownImportance.Island) yield return waypoint;
+                    foreach (Town waypoint in this.townManager) if (waypoint.Importance < TownImportance.ShowBelow250k) yield return waypoint;
+                    foreach (Town waypoint in this.townManager) if (waypoint.Importance >= TownImportance.ShowBelow250k) yield return waypoint;
                 }
             }
         }
