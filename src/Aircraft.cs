@@ -119,15 +119,15 @@ namespace Garvelix.Aviation
                 new KeyValuePair<double, double>(93, 544.3108),
             };
 
-            // The climb and descent profiles are assigned to their fields directly, so their
-            // Aircraft back-reference is not set here.
-            climbProfile = new FlightPerformanceClimbProfile("Default", 79, 660, 100, 40, 40);
+            // The climb and descent profiles are assigned through their properties, so their
+            // Aircraft back-reference is set and the climb interpolates up to the service ceiling.
+            ClimbProfile = new FlightPerformanceClimbProfile("Default", 79, 660, 100, 40, 40);
 
             // The constructor guarantees at least one cruise profile, which
             // GetDefaultCruiseProfile relies on.
             AddPerformanceProfile(new FlightPerformanceCruiseProfile("2400 RPM", 108, AirspeedType.Indicated, 35));
 
-            descentProfile = new FlightPerformanceDescentProfile("Default", 95, 20, -1000);
+            DescentProfile = new FlightPerformanceDescentProfile("Default", 95, 20, -1000);
         }
 
         /// <summary>

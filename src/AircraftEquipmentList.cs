@@ -90,6 +90,10 @@ namespace Garvelix.Aviation
         public static void Parse(AircraftEquipmentList list, string equipmentString, IList<AircraftEquipment> potentialEquipment)
         {
             list.equipmentDictionary.Clear();
+            // "S" in the communication and navigation codes stands for L, O and V, the form that
+            // GetCnaText writes.
+            if (potentialEquipment == CommunicationNavigationApproach && equipmentString.IndexOf('S') != -1)
+                equipmentString += "LOV";
             foreach (AircraftEquipment element in potentialEquipment)
             {
                 if (equipmentString.IndexOf(element.Designator) != -1)
