@@ -1,21 +1,19 @@
 namespace Garvelix.Aviation.Managers
 {
 	using System;
-	using System.IO;
 
 	using Garvelix.Mapping;
 
 	/// <summary>
 	/// The terrain elevation of the terrain folder: SRTM30 tiles (.DEM) for the world and, where
-	/// installed, SRTM3 tiles (.hgt) for detail. The folder is watched, so tiles added or removed
-	/// while the program runs are used and TerrainDataAvailabilityChanged is raised.
+	/// installed, SRTM3 tiles (.hgt) for detail. Tiles found missing are not looked for again until
+	/// the program tells of new tiles with NotifyTerrainDataAvailabilityChanged.
 	/// </summary>
 	public class TerrainElevationProvider : IDisposable
 	{
 		MessageLog messageLog;
 		Srtm30Dem srtm30;
 		Srtm3Dem srtm3;
-		FileSystemWatcher watcher;
 
 		public event EventHandler TerrainDataAvailabilityChanged;
 
@@ -24,15 +22,6 @@ namespace Garvelix.Aviation.Managers
 			this.messageLog = messageLog;
 			this.srtm30 = new Srtm30Dem(dataPath);
 			this.srtm3 = new Srtm3Dem(dataPath);
-			if (FileSystem.DirectoryExists(dataPath))
-			{
-				this.watcher = new FileSystemWatcher(dataPath);
-				this.watcher.Created += this.OnTerrainFilesChanged;
-				this.watcher.Deleted += this.OnTerrainFilesChanged;
-				this.watcher.Changed += this.OnTerrainFilesChanged;
-				this.watcher.Renamed += this.OnTerrainFilesChanged;
-				this.watcher.EnableRaisingEvents = true;
-			}
 		}
 
 		public Srtm30Dem Srtm30
@@ -77,12 +66,16 @@ namespace Garvelix.Aviation.Managers
 			return new InterpolatedTerrainElevationProvider(this, tileCentre, arcSpacingMinutes);
 		}
 
-		void OnTerrainFilesChanged(object sender, FileSystemEventArgs e)
+		/// <summary>
+		/// Tells that tiles were added to or removed from the terrain folder (after a download,
+		/// say): both models look at the folder again and TerrainDataAvailabilityChanged is raised.
+		/// </summary>
+		public void NotifyTerrainDataAvailabilityChanged()
 		{
 			this.srtm30.NotifyTerrainDataAvailabilityChanged();
 			this.srtm3.NotifyTerrainDataAvailabilityChanged();
 			if (this.messageLog != null)
-				this.messageLog.ShowMessage(new Message("Terrain data changed: " + e.Name, MessageSeverity.Information));
+				this.messageLog.ShowMessage(new Message("Terrain data changed", MessageSeverity.Information));
 			EventHandler handler = this.TerrainDataAvailabilityChanged;
 			if (handler != null)
 				handler(this, EventArgs.Empty);
@@ -90,11 +83,6 @@ namespace Garvelix.Aviation.Managers
 
 		public void Dispose()
 		{
-			if (this.watcher != null)
-			{
-				this.watcher.Dispose();
-				this.watcher = null;
-			}
 			this.srtm30.Dispose();
 			this.srtm3.Dispose();
 		}

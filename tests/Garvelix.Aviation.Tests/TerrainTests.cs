@@ -71,6 +71,11 @@ namespace Garvelix.Aviation.Tests
 				Assert.False(terrain.Srtm3.IsTileInstalled(new EarthPosition(1.5, 52.5)));
 				Assert.True(double.IsNaN(terrain.GetPreciseElevationFeet(new EarthPosition(1.5, 52.5))));
 				Assert.True(double.IsNaN(terrain.Srtm30.GetElevationMetres(new EarthPosition(100, 10))));
+				bool told = false;
+				terrain.TerrainDataAvailabilityChanged += delegate { told = true; };
+				WriteTile(Path.Combine(folder, "N52E001.hgt"), 1201 * 1201 * 2, new long[] { 0 }, new short[] { 500 });
+				terrain.NotifyTerrainDataAvailabilityChanged();
+				Assert.True(told && terrain.Srtm3.IsTileInstalled(new EarthPosition(1.5, 52.5)));
 			}
 			Directory.Delete(folder, true);
 		}

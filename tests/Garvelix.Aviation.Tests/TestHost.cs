@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Threading;
 using Garvelix.Aviation.Loaders;
 
 namespace Garvelix.Aviation.Tests
@@ -48,6 +50,40 @@ namespace Garvelix.Aviation.Tests
 				}
 				operation();
 			}
+		}
+	
+		/// <summary>
+		/// Starts a background load and runs the operations it queues until it reports that it
+		/// has finished. A reload asked for while the last load is still closing is dropped, so
+		/// the start is repeated until loading begins.
+		/// </summary>
+		public void RunUntilLoaded(DataManager dataManager, PelroZoAction start, bool repeatStart)
+		{
+			bool started = false, finished = false;
+			EventHandler handler = delegate
+			{
+				if (dataManager.IsBackgroundLoading)
+					started = true;
+				else if (started)
+					finished = true;
+			};
+			dataManager.BackgroundLoadingStatusChanged += handler;
+			DateTime deadline = DateTime.UtcNow.AddSeconds(60);
+			DateTime nextStart = DateTime.UtcNow.AddMilliseconds(500);
+			start();
+			while (!finished)
+			{
+				if (DateTime.UtcNow > deadline)
+					throw new TimeoutException();
+				if (repeatStart && !started && DateTime.UtcNow > nextStart)
+				{
+					start();
+					nextStart = DateTime.UtcNow.AddMilliseconds(500);
+				}
+				Thread.Sleep(5);
+				this.RunOperations();
+			}
+			dataManager.BackgroundLoadingStatusChanged -= handler;
 		}
 	}
 }
