@@ -965,9 +965,12 @@ namespace Garvelix.Aviation
 				if( additionalDataIndex != -1 )
 					cLine = cLine.Substring( 0, additionalDataIndex );
 
-				// Some airports don't enter their time, which ends up with "<time now> EST"
+				// An end time marked EST is an estimate; the marker is cut off and recorded.
 				if( cLine.EndsWith( "EST" ) )
+				{
 					cLine = cLine.Substring( 0, cLine.Length - 3 ).Trim();
+					notamData.untilEstimated = true;
+				}
 
 				// PERM maps to DateTime.MaxValue. A missing C line leaves MinValue, which
 				// HasUntilDate reports as no end date.
