@@ -12,12 +12,14 @@ namespace Garvelix.Mapping
 
 		private EarthPosition start;
 		private EarthPosition finish;
+		private double distance;
 		private EarthClippingRegion clippingRegion;
 
-		protected CourseBase(EarthPosition start, EarthPosition finish)
+		protected CourseBase(EarthPosition start, EarthPosition finish, double distance)
 		{
 			this.start = start;
 			this.finish = finish;
+			this.distance = distance;
 		}
 
 		public EarthPosition Start
@@ -30,7 +32,13 @@ namespace Garvelix.Mapping
 			get { return this.finish; }
 		}
 
-		public abstract double Distance { get; }
+		/// <summary>
+		/// The length of the course in nautical miles.
+		/// </summary>
+		public double Distance
+		{
+			get { return this.distance; }
+		}
 
 		/// <summary>
 		/// The position at a fraction (0 at the start, 1 at the finish) of the course.

@@ -7,17 +7,9 @@ namespace Garvelix.Mapping
 	/// </summary>
 	public class RhumbLine : CourseBase
 	{
-		private double distance;
-
 		public RhumbLine(EarthPosition start, EarthPosition finish)
-			: base(start, finish)
+			: base(start, finish, CalculateDistance(start, finish))
 		{
-			this.distance = CalculateDistance(start, finish);
-		}
-
-		public override double Distance
-		{
-			get { return this.distance; }
 		}
 
 		public override EarthPosition GetPositionAtFraction(double fraction)
