@@ -79,7 +79,6 @@ namespace Garvelix.Aviation
 		private RhumbLineLegFlightModel FlyLeg(RhumbLineLeg leg, bool last, double finishElevation)
 		{
 			DateTime legStartTime = this.time;
-			double startAltitude = this.altitude;
 			double fuel = 0;
 			double flown = 0;
 			double target = leg.EffectiveLevel.GetAltitude(0);
@@ -88,17 +87,16 @@ namespace Garvelix.Aviation
 
 			// Level change at the start of the leg.
 			if (target != this.altitude)
-				fuel += this.ChangeLevel(leg, target, leg.Distance, ref flown);
+				fuel += this.ChangeLevel(leg, target, ref flown);
 
 			// Room for the descent to the finish, flown at the end of the last leg.
 			double descentDistance = 0;
 			double descentRate = Math.Abs(this.descentProfile.GetDescentFpm(this.altitude));
-			double descentMinutes = 0;
 			if (last && this.altitude > finishElevation && descentRate > 0)
 			{
 				double middle = (this.altitude + finishElevation) / 2;
 				double groundSpeed = LegModelBase.GetGroundSpeed(this.descentProfile.GetTrueAirspeed(middle), leg.Track, this.GetWind(leg, 1, middle));
-				descentMinutes = (this.altitude - finishElevation) / descentRate;
+				double descentMinutes = (this.altitude - finishElevation) / descentRate;
 				descentDistance = Math.Min(groundSpeed * descentMinutes / 60, leg.Distance - flown);
 			}
 
@@ -116,32 +114,32 @@ namespace Garvelix.Aviation
 
 			// Descent to the finish.
 			if (descentDistance > 0)
-				fuel += this.ChangeLevel(leg, finishElevation, leg.Distance, ref flown);
+				fuel += this.ChangeLevel(leg, finishElevation, ref flown);
 
-			return new RhumbLineLegFlightModel(leg, this.time - legStartTime, fuel, startAltitude, this.altitude);
+			return new RhumbLineLegFlightModel(this.time - legStartTime, fuel);
 		}
 
 		/// <summary>
-		/// Climbs or descends towards the target altitude, going no further along the leg than
-		/// the limit; returns the fuel burnt.
+		/// Climbs or descends towards the target altitude, going no further than the end of the
+		/// leg; returns the fuel burnt.
 		/// </summary>
-		private double ChangeLevel(RhumbLineLeg leg, double target, double limit, ref double flown)
+		private double ChangeLevel(RhumbLineLeg leg, double target, ref double flown)
 		{
 			double middle = (this.altitude + target) / 2;
 			bool climbing = target > this.altitude;
 			double rate = climbing ? this.climbProfile.GetClimbFpm(middle) : Math.Abs(this.descentProfile.GetDescentFpm(middle));
-			if (rate <= 0 || flown >= limit)
+			if (rate <= 0 || flown >= leg.Distance)
 				return 0;
 			double trueAirspeed = climbing ? this.climbProfile.GetTrueAirspeed(middle) : this.descentProfile.GetTrueAirspeed(middle);
 			double groundSpeed = LegModelBase.GetGroundSpeed(trueAirspeed, leg.Track, this.GetWind(leg, leg.Distance > 0 ? flown / leg.Distance : 0, middle));
 			double minutes = Math.Abs(target - this.altitude) / rate;
 			double changeDistance = groundSpeed * minutes / 60;
 			double reached = target;
-			if (changeDistance > limit - flown)
+			if (changeDistance > leg.Distance - flown)
 			{
-				double fraction = (limit - flown) / changeDistance;
+				double fraction = (leg.Distance - flown) / changeDistance;
 				minutes *= fraction;
-				changeDistance = limit - flown;
+				changeDistance = leg.Distance - flown;
 				reached = this.altitude + (target - this.altitude) * fraction;
 			}
 			double fuelFlow = climbing ? this.climbProfile.GetClimbFuel(middle) : this.descentProfile.GetDescentFuel(middle);

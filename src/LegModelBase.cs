@@ -1,4 +1,5 @@
 using System;
+using Garvelix.Mapping;
 
 namespace Garvelix.Aviation
 {
@@ -30,9 +31,9 @@ namespace Garvelix.Aviation
 		/// The ground speed in knots for a true airspeed on a track in degrees, with the wind
 		/// (the direction it blows from, and its speed); at least one knot.
 		/// </summary>
-		internal static double GetGroundSpeed(double trueAirspeed, double track, Garvelix.Mapping.Velocity wind)
+		internal static double GetGroundSpeed(double trueAirspeed, double track, Velocity wind)
 		{
-			if (wind == Garvelix.Mapping.Velocity.Invalid)
+			if (wind == Velocity.Invalid)
 				return Math.Max(trueAirspeed, 1);
 			double angle = (wind.Direction - track) * Math.PI / 180.0;
 			double crosswind = wind.Speed * Math.Sin(angle);

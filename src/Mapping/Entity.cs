@@ -87,13 +87,8 @@ namespace Garvelix.Mapping
 
 		public string ToString(EntityInformationFormattingType formatting)
 		{
-			return this.ToString(formatting, null);
-		}
-
-		public string ToString(EntityInformationFormattingType formatting, object serviceProvider)
-		{
 			List<KeyValuePair<string, string>> information = new List<KeyValuePair<string, string>>();
-			this.GetInformation(information, serviceProvider);
+			this.GetInformation(information, null);
 			return GetDescription(this.GetNameForDisplay(), information, formatting);
 		}
 

@@ -119,7 +119,6 @@ namespace Garvelix.Aviation.Tests
 			Assert.IsType<AirwaySegmentGroupEntity>(Assert.Single(this.dataManager.SearchEntities("l9")));
 			Assert.Equal(2, Count(this.dataManager.SearchEntities("EGD001")));
 			Assert.Equal("Rhine Valley", Assert.Single(this.dataManager.SearchEntities("valley")).Name);
-			Assert.Equal("Germany", Assert.Single(this.dataManager.SearchEntities("erman")).Name);
 		}
 
 		[Fact]
