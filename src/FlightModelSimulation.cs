@@ -6,9 +6,10 @@ namespace Garvelix.Aviation
 {
 	/// <summary>
 	/// Flies a journey from its take-off time: from the ground elevation at the start it climbs
-	/// (or descends) at the start of each leg to the leg's level, cruises, and descends so as to
-	/// reach the ground elevation at the finish, with the aircraft's climb, cruise and descent
-	/// profiles and the wind that the data supply gives along the way.
+	/// (or descends) at the start of each leg to the leg's level, cruises, and descends from where
+	/// it meets the descent path worked out back from the finish, so as to reach the ground
+	/// elevation there, with the aircraft's climb, cruise and descent profiles and the wind that
+	/// the data supply gives along the way (for the descent path, at the take-off time).
 	/// </summary>
 	public class FlightModelSimulation
 	{
@@ -23,6 +24,9 @@ namespace Garvelix.Aviation
 		private double distance;
 		private List<double> profileDistances;
 		private List<double> profileAltitudes;
+		private double[] pathEnd;
+		private double[] pathSlope;
+		private double[] pathSpeed;
 
 		public FlightModelSimulation(Journey journey, IFlightModelDataSupply dataSupply, FlightPerformanceClimbProfile climbProfile, FlightPerformanceDescentProfile descentProfile, DateTime takeoffTime)
 		{
@@ -43,18 +47,57 @@ namespace Garvelix.Aviation
 			this.AddProfilePoint();
 
 			int count = this.journey.Legs.Count;
-			double finishElevation = count > 0 ? this.GetGroundElevation(this.journey.FinishPosition) : this.altitude;
+			this.PlanDescent(count > 0 ? this.GetGroundElevation(this.journey.FinishPosition) : this.altitude);
 			RhumbLineLegFlightModel[] legModels = new RhumbLineLegFlightModel[count];
 			TimeSpan extraTime = TimeSpan.Zero;
 			double totalFuel = 0;
 			for (int i = 0; i < count; i++)
 			{
 				RhumbLineLeg leg = this.journey.Legs[i];
-				legModels[i] = this.FlyLeg(leg, i == count - 1, finishElevation);
+				legModels[i] = this.FlyLeg(leg, i);
 				totalFuel += legModels[i].FuelBurn;
 				extraTime += leg.ExtraTimeAtStart;
 			}
 			return new FlightModel(legModels, this.profileDistances, this.profileAltitudes, this.time - this.takeoffTime + extraTime, totalFuel);
+		}
+
+		/// <summary>
+		/// Works out the descent path back from the finish over the whole route: the highest
+		/// altitude at each point from which the aircraft still descends to the finish elevation,
+		/// rising on each leg by the descent rate at that leg's descent ground speed.
+		/// </summary>
+		private void PlanDescent(double finishElevation)
+		{
+			int count = this.journey.Legs.Count;
+			this.pathEnd = new double[count];
+			this.pathSlope = new double[count];
+			this.pathSpeed = new double[count];
+			double pathAltitude = finishElevation;
+			for (int i = count - 1; i >= 0; i--)
+			{
+				RhumbLineLeg leg = this.journey.Legs[i];
+				double top = leg.EffectiveLevel.GetAltitude(0);
+				if (double.IsNaN(top) || top < pathAltitude)
+					top = pathAltitude;
+				double middle = (pathAltitude + top) / 2;
+				this.pathEnd[i] = pathAltitude;
+				this.pathSpeed[i] = LegModelBase.GetGroundSpeed(this.descentProfile.GetTrueAirspeed(middle), leg.Track, this.GetWind(leg, 1, middle));
+				this.pathSlope[i] = Math.Abs(this.descentProfile.GetDescentFpm(middle)) * 60 / this.pathSpeed[i];
+				pathAltitude += this.pathSlope[i] * leg.Distance;
+			}
+		}
+
+		/// <summary>
+		/// How far into the leg a piece can go from the present altitude, at a slope in feet a mile,
+		/// before a climb or the cruise meets the descent path (a descent goes down at much the
+		/// path's own rate).
+		/// </summary>
+		private double GetRoomBelowDescentPath(RhumbLineLeg leg, int index, double flown, double slope)
+		{
+			double room = leg.Distance - flown;
+			if (slope >= 0)
+				room = Math.Min(room, (this.pathEnd[index] + this.pathSlope[index] * (leg.Distance - flown) - this.altitude) / (slope + this.pathSlope[index]));
+			return Math.Max(room, 0);
 		}
 
 		private double GetGroundElevation(EarthPosition position)
@@ -76,7 +119,7 @@ namespace Garvelix.Aviation
 			return this.dataSupply.GetWind(this.time, leg.GetPositionAtFraction(fraction), windAltitude, leg);
 		}
 
-		private RhumbLineLegFlightModel FlyLeg(RhumbLineLeg leg, bool last, double finishElevation)
+		private RhumbLineLegFlightModel FlyLeg(RhumbLineLeg leg, int index)
 		{
 			DateTime legStartTime = this.time;
 			double fuel = 0;
@@ -87,21 +130,10 @@ namespace Garvelix.Aviation
 
 			// Level change at the start of the leg.
 			if (target != this.altitude)
-				fuel += this.ChangeLevel(leg, target, ref flown);
+				fuel += this.ChangeLevel(leg, index, target, ref flown);
 
-			// Room for the descent to the finish, flown at the end of the last leg.
-			double descentDistance = 0;
-			double descentRate = Math.Abs(this.descentProfile.GetDescentFpm(this.altitude));
-			if (last && this.altitude > finishElevation && descentRate > 0)
-			{
-				double middle = (this.altitude + finishElevation) / 2;
-				double groundSpeed = LegModelBase.GetGroundSpeed(this.descentProfile.GetTrueAirspeed(middle), leg.Track, this.GetWind(leg, 1, middle));
-				double descentMinutes = (this.altitude - finishElevation) / descentRate;
-				descentDistance = Math.Min(groundSpeed * descentMinutes / 60, leg.Distance - flown);
-			}
-
-			// Cruise.
-			double cruiseDistance = leg.Distance - flown - descentDistance;
+			// Cruise, until the descent path is met.
+			double cruiseDistance = this.GetRoomBelowDescentPath(leg, index, flown, 0);
 			if (cruiseDistance > 0)
 			{
 				FlightPerformanceCruiseProfile profile = leg.EffectiveCruiseProfile;
@@ -112,18 +144,22 @@ namespace Garvelix.Aviation
 				flown += cruiseDistance;
 			}
 
-			// Descent to the finish.
-			if (descentDistance > 0)
-				fuel += this.ChangeLevel(leg, finishElevation, ref flown);
+			// Descent along the path to the end of the leg.
+			if (flown < leg.Distance && this.altitude > this.pathEnd[index])
+			{
+				double minutes = (leg.Distance - flown) / this.pathSpeed[index] * 60;
+				fuel += this.descentProfile.GetDescentFuel((this.altitude + this.pathEnd[index]) / 2) * minutes / 60;
+				this.Advance(leg.Distance - flown, minutes, this.pathEnd[index]);
+			}
 
 			return new RhumbLineLegFlightModel(this.time - legStartTime, fuel);
 		}
 
 		/// <summary>
 		/// Climbs or descends towards the target altitude, going no further than the end of the
-		/// leg; returns the fuel burnt.
+		/// leg or the descent path; returns the fuel burnt.
 		/// </summary>
-		private double ChangeLevel(RhumbLineLeg leg, double target, ref double flown)
+		private double ChangeLevel(RhumbLineLeg leg, int index, double target, ref double flown)
 		{
 			double middle = (this.altitude + target) / 2;
 			bool climbing = target > this.altitude;
@@ -135,11 +171,12 @@ namespace Garvelix.Aviation
 			double minutes = Math.Abs(target - this.altitude) / rate;
 			double changeDistance = groundSpeed * minutes / 60;
 			double reached = target;
-			if (changeDistance > leg.Distance - flown)
+			double room = this.GetRoomBelowDescentPath(leg, index, flown, (target - this.altitude) / changeDistance);
+			if (changeDistance > room)
 			{
-				double fraction = (leg.Distance - flown) / changeDistance;
+				double fraction = room / changeDistance;
 				minutes *= fraction;
-				changeDistance = leg.Distance - flown;
+				changeDistance = room;
 				reached = this.altitude + (target - this.altitude) * fraction;
 			}
 			double fuelFlow = climbing ? this.climbProfile.GetClimbFuel(middle) : this.descentProfile.GetDescentFuel(middle);

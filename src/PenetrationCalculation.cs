@@ -79,6 +79,11 @@ namespace Garvelix.Aviation
 			EnrouteElevationEntry[][] elevations = new EnrouteElevationEntry[routes.Length][];
 			float[] msa = new float[routes.Length];
 
+			// The route lengths summed can put the end of a planned route's flight model (the
+			// destination) a rounding unit beyond the model's own length: its altitude is asked for
+			// just within it.
+			PlannedRouteParameters planned = this.parameters as PlannedRouteParameters;
+			double modelEnd = planned != null && planned.VerticalNavigation != null ? planned.StartBufferDistance + planned.VerticalNavigation.TotalDistance : double.NaN;
 			double routeStart = 0;
 			for (int routeIndex = 0; routeIndex < routes.Length; routeIndex++)
 			{
@@ -96,7 +101,8 @@ namespace Garvelix.Aviation
 					double track = GreatCircle.CalculateHeading(position, route.GetPositionAtFraction(Math.Min(1.0, (double)(step + 1) / steps)));
 					if (step == steps)
 						track = GreatCircle.CalculateHeading(route.GetPositionAtFraction((double)(step - 1) / steps), position);
-					double altitude = this.parameters.GetAltitude != null ? this.parameters.GetAltitude(this.parameters, position, distance) : 0;
+					double altitudeDistance = Math.Abs(distance - modelEnd) < 1e-6 ? modelEnd - 1e-6 : distance;
+					double altitude = this.parameters.GetAltitude != null ? this.parameters.GetAltitude(this.parameters, position, altitudeDistance) : 0;
 					float ground = this.GetGroundElevation(position);
 					if (!float.IsNaN(ground))
 						highest = float.IsNaN(highest) ? ground : Math.Max(highest, ground);

@@ -136,6 +136,32 @@ namespace Garvelix.Aviation.Tests
 		}
 
 		[Fact]
+		public void AShortHopAndAShortLastLegDescendToTheFinishFromThePathWorkedOutBackwards()
+		{
+			EarthPosition start = new EarthPosition(-1, 51.5);
+			EarthPosition turn = RhumbLine.CalculatePosition(start, 90, 20);
+			Journey hop = CreateJourney(new TestDataSupply(), start, RhumbLine.CalculatePosition(start, 90, 9));
+			hop.Level = new VerticalPosition(6500);
+			Journey route = CreateJourney(new TestDataSupply(), start, turn, RhumbLine.CalculatePosition(turn, 0, 4.8));
+			route.Level = new VerticalPosition(4500);
+
+			FlightModel model = hop.Model;
+			// Climbs at 40 an hour until the descent path is met, then descends at 20 an hour.
+			Assert.Equal(0, model.GetAltitudeFromDistance(model.TotalDistance), 6);
+			Assert.InRange(model.GetAltitudeFromDistance(5.5), 1500, 2500);
+			Assert.InRange(model.TotalFuel, 20 * model.TotalTime.TotalHours + 0.5, 40 * model.TotalTime.TotalHours - 0.5);
+
+			model = route.Model;
+			// The descent begins on the first leg: the second is all descent.
+			Assert.Equal(0, model.GetAltitudeFromDistance(model.TotalDistance), 6);
+			Assert.Equal(4500, model.GetAltitudeFromDistance(15), 6);
+			Assert.InRange(model.GetAltitudeFromDistance(route.Legs[0].Distance), 2000, 4000);
+			RhumbLineLegFlightModel last = model.RhumbLineVerticalNavigation[1];
+			Assert.Equal(20 * last.Time.TotalHours, last.FuelBurn, 6);
+			Assert.Equal(route.TotalTime, model.RhumbLineVerticalNavigation[0].Time + last.Time);
+		}
+
+		[Fact]
 		public void LevelsOfLegsAndTheJourney()
 		{
 			Journey journey = CreateJourney(new TestDataSupply(), London, Paris, new EarthPosition(2.3522, 50), London);
