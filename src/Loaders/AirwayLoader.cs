@@ -390,6 +390,7 @@ namespace Garvelix.Aviation.Loaders {
 					int numberOfGroups = reader.ReadInt16();
 					AirwaySegmentGroup[] segmentGroups = new AirwaySegmentGroup[numberOfGroups];
 					AirwaySegmentGroup lastGroup = null;
+					List<AirwayRawSegment> airwaySegments = new List<AirwayRawSegment>();
 
 					for (int groupX = 0; groupX < segmentGroups.Length; groupX++) {
 						int relativeAerialPartsAbove = reader.ReadInt32();
@@ -415,6 +416,7 @@ namespace Garvelix.Aviation.Loaders {
 							segments[segmentX].FinishPosition = position;
 						}
 
+						airwaySegments.AddRange(segments);
 						segmentGroups[groupX] = new AirwaySegmentGroup(segments);
 						segmentGroups[groupX].PreviousSegmentGroup = lastGroup;
 
@@ -423,6 +425,13 @@ namespace Garvelix.Aviation.Loaders {
 						}
 
 						lastGroup = segmentGroups[groupX];
+					}
+
+					// A class A to E airway's corridor is built from its junction points, worked
+					// out over the whole airway as the text form does; one whose junctions fail
+					// is refused there, so none is written.
+					if (airwaySegments.Count != 0 && airwaySegments[0].Type >= AirwayType.ClassA && airwaySegments[0].Type <= AirwayType.ClassE) {
+						AirwayUtilities.CalculateSegmentJunctionPoints(airwaySegments);
 					}
 
 					airways[x] = new Airway(identifier, string.Empty, segmentGroups);

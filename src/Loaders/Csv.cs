@@ -126,7 +126,9 @@ namespace Garvelix.Aviation.Loaders {
 							position = int.MaxValue;
 						}
 
-						if (position < csv.Length && csv[position] == delimiter) {
+						thisCellIsOpen = position < csv.Length && csv[position] == delimiter;
+
+						if (thisCellIsOpen) {
 							position++;
 						}
 					} else {

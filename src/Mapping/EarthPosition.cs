@@ -84,13 +84,14 @@ namespace Garvelix.Mapping
 		}
 
 		/// <summary>
-		/// Reads a position in the form that ToPlainString writes ("N572931.40 W0050222.90"), or
-		/// any form that ParseForgiving accepts; throws a FormatException otherwise.
+		/// Reads a position in the form that ToPlainString writes ("N572931.40 W0050222.90", or
+		/// "Unknown" for Unknown), or any form that ParseForgiving accepts; throws a
+		/// FormatException otherwise.
 		/// </summary>
 		public static EarthPosition Parse(string text)
 		{
 			EarthPosition position = ParseForgiving(text);
-			if (position == Unknown)
+			if (position == Unknown && text != "Unknown")
 				throw new FormatException("Invalid position: " + text);
 			return position;
 		}

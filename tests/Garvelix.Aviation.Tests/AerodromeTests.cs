@@ -43,6 +43,7 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(expected.Remarks, actual.Remarks);
 			Assert.Equal("09/27", Assert.Single(actual.Runways).Identifier);
 			Assert.Equal(expected.Runways[0].BaseEnd.ThresholdPosition, actual.Runways[0].BaseEnd.ThresholdPosition);
+			Assert.Equal(EarthPosition.Unknown, actual.Runways[0].FarEnd.ThresholdPosition);
 			Assert.Equal(RunwaySurfaceType.Grass, actual.Runways[0].SurfaceType);
 			RadioStation tower = Assert.Single(actual.Frequencies);
 			Assert.Equal(118.5m, tower.Frequency);
@@ -59,6 +60,7 @@ namespace Garvelix.Aviation.Tests
 		public void AerodromesSavedAsXmlAndBinaryLoadBackEqualWithTheirLayoutLoadedLazily()
 		{
 			Aerodrome aerodrome = CreateAerodrome("Testfield", "EGTT", -1.5, 51.5);
+			aerodrome.Runways[0].FarEnd.ThresholdPosition = EarthPosition.Unknown;
 
 			MemoryStream xml = new MemoryStream();
 			AerodromeLoader.SaveAirfieldsToXml(xml, new Aerodrome[] { aerodrome });

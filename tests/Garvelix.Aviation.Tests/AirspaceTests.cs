@@ -19,7 +19,7 @@ namespace Garvelix.Aviation.Tests
 			"TYPE=DANGER\nACTIVE=WEEKDAY\n" +
 			"TITLE=Test Range\nREF=EGD001\nBASE=SFC\nTOPS=5000\nRADIO=EGTT INFO\n" +
 			"CIRCLE RADIUS=3 CENTRE=N513000 W0013000\n" +
-			"TYPE=CTR\nCLASS=D\nACTIVE=EVERYDAY\n" +
+			"TYPE=CTR\nCLASS=G\nACTIVE=EVERYDAY\n" +
 			"TITLE=Test CTR\nBASE=SFC\nTOPS=2500\nRADIO=EGAA APP\n" +
 			"POINT=N520000 W0010000\nCLOCKWISE RADIUS=5 CENTRE=N520000 W0005000 TO=N520000 W0004000\nPOINT=N515000 W0004000\n";
 
@@ -60,7 +60,7 @@ namespace Garvelix.Aviation.Tests
 			ComplexGeometry outline = Assert.IsType<ComplexGeometry>(airspaces[2].Geometry);
 			ComplexGeometryArcStep arc = Assert.IsType<ComplexGeometryArcStep>(outline.Steps[1]);
 			Assert.True(arc.Clockwise);
-			Assert.Equal(AirspaceClassification.D, airspaces[2].Classification);
+			Assert.Equal(AirspaceClassification.G, airspaces[2].Classification);
 
 			MemoryStream text = new MemoryStream();
 			AirspaceLoader.SaveAirspace(text, airspaces);

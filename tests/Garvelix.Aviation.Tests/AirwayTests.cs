@@ -36,6 +36,12 @@ namespace Garvelix.Aviation.Tests
 				Assert.Equal(segments[0].MaximumAltitude, loaded[0].MaximumAltitude);
 				Assert.True(GreatCircle.CalculateDistance(segments[segments.Length - 1].FinishPosition, loaded[loaded.Length - 1].FinishPosition) < 0.01);
 				Assert.Equal(segments[0].Type, loaded[0].Type);
+				if (segments[0].Type != AirwayType.ClassA)
+					continue;
+				EarthPosition[] corridor = expected[i].SegmentGroups[0].GetAirspace().Geometry.GetPoints(), loadedCorridor = actual[i].SegmentGroups[0].GetAirspace().Geometry.GetPoints();
+				Assert.Equal(corridor.Length, loadedCorridor.Length);
+				for (int j = 0; j < corridor.Length; j++)
+					Assert.True(GreatCircle.CalculateDistance(corridor[j], loadedCorridor[j]) < 0.01);
 			}
 		}
 

@@ -50,7 +50,7 @@ namespace Garvelix.Aviation.Tests
 			irpWriter.Write((byte)5);
 			irpWriter.Write("ABBOT");
 			files["test.irps.bin"] = irps.ToArray();
-			VisualReportingPoint vrp = new VisualReportingPoint(new EarthPosition(-1.3, 51.39), "Newbury Racecourse", "NRC", VisualReportingPointType.VisualReportingPoint, WaypointFlags.Mandatory, "EGTT");
+			VisualReportingPoint vrp = new VisualReportingPoint(new EarthPosition(-1.3, 51.39), "Newbury Racecourse", "NRC", VisualReportingPointType.VisualReportingPoint, WaypointFlags.Mandatory, "EGLL, Heathrow");
 			MemoryStream vrpCsv = new MemoryStream();
 			VisualReportingPointLoader.SaveReportingPointsToCsv(vrpCsv, new VisualReportingPoint[] { vrp });
 			files["test.vrps.csv"] = vrpCsv.ToArray();
@@ -114,7 +114,7 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(new string[] { "KENET", "ABBOT" }, new List<InstrumentReportingPoint>(dataManager.WaypointManager.InstrumentReportingPointManager).ConvertAll(p => p.Identifier).ToArray());
 			List<VisualReportingPoint> vrps = new List<VisualReportingPoint>(dataManager.WaypointManager.VisualReportingPointManager);
 			Assert.Equal(WaypointFlags.Mandatory, vrps[0].Flags);
-			Assert.Equal("EGTT", vrps[0].AssociatedEntity);
+			Assert.Equal("EGLL, Heathrow", vrps[0].AssociatedEntity);
 			Assert.Equal(VisualReportingPointType.DisusedAirfield, vrps[1].Type);
 			Assert.Equal("KGC", vrps[1].Identifier);
 			Assert.Equal(new string[] { "Reading", "Hamlet" }, new List<Town>(dataManager.WaypointManager.TownManager).ConvertAll(t => t.Name).ToArray());
