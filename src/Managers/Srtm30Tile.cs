@@ -306,6 +306,9 @@ namespace Garvelix.Aviation.Managers
             for (int index = 0; index < cache.Data.Length; ++index)
             {
                 cache.Data[index] = SwapByteOrder(cache.Data[index]);
+                // -9999 (ocean) is void, as in the direct reads.
+                if (cache.Data[index] == -9999)
+                    cache.Data[index] = short.MinValue;
             }
 
             cache.XLength = cache.Data.Length;

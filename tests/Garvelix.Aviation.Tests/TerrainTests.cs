@@ -80,6 +80,31 @@ namespace Garvelix.Aviation.Tests
 			Directory.Delete(folder, true);
 		}
 
+		[Fact]
+		public void TheOceanHasNoHeightReadFreshOrFromARowInTheCache()
+		{
+			string charts = Directory.CreateTempSubdirectory().FullName;
+			// Sea (-9999) over the grid cell 1E-2E, 50.5N-51N and two samples round it; land at 0 m
+			// beyond.
+			long[] offsets = new long[65 * 125];
+			short[] metres = new short[offsets.Length];
+			for (int i = 0; i < offsets.Length; i++)
+			{
+				offsets[i] = Srtm30Offset(1 + (i % 125 - 2) / 120.0, 51 + (2 - i / 125) / 120.0);
+				metres[i] = -9999;
+			}
+			WriteTile(Path.Combine(charts, "W020N90.DEM"), 57600000, offsets, metres);
+			DataManager dataManager = new DataManager(new TestHost(), new MessageLog(), TestData.ResourcesFolder, charts, "");
+			Srtm30Dem srtm30 = dataManager.TerrainElevation.Srtm30;
+			EarthPosition coast = new EarthPosition(1 - 2.5 / 120, 50.75 + 0.5 / 120);
+
+			Assert.True(double.IsNaN(srtm30.GetInterpolatedElevationMetres(coast)));
+			Assert.True(float.IsNaN(srtm30.GetMaximumElevation(new EarthClippingRegion(1.2, 50.9, 1.8, 50.6))));
+			Assert.True(float.IsNaN(dataManager.MefService.GetMaximumObstruction(1, 50.5f)));
+			srtm30.OptimizeForInterpolationAlongLatitude((float)coast.LatitudeInDegrees, 0.9f, 1.1f);
+			Assert.True(double.IsNaN(srtm30.GetInterpolatedElevationMetres(coast)));
+		}
+
 		[Theory]
 		[InlineData(2015, 1, 1, 80, 0, -3.85)]
 		[InlineData(2017, 7, 2, 0, 120, 0.32)]
