@@ -644,9 +644,38 @@ namespace Garvelix.Aviation
 			return fp.ToString();
 		}
 		
+		/// <summary>
+		/// An ATS message's lines are no longer than 69 characters: a longer line is broken with
+		/// "\r\n" at the last space before the limit, and the count starts again after the break.
+		/// A line with no such space is left as it is.
+		/// </summary>
 		private string EnsureLineLength(string s)
 		{
-			return s;
+			StringBuilder result = new StringBuilder(s);
+			int lineStart = 0;
+			int lastSpace = -1;
+
+			for (int i = 0; i < result.Length; i++)
+			{
+				if (result[i] == '\r' || result[i] == '\n')
+				{
+					lineStart = i + 1;
+					lastSpace = -1;
+					continue;
+				}
+				if (result[i] == ' ')
+					lastSpace = i;
+
+				if (i - lineStart >= 69 && lastSpace != -1)
+				{
+					result[lastSpace] = '\r';
+					result.Insert(lastSpace + 1, "\n");
+					i = lastSpace + 1;
+					lineStart = i + 1;
+					lastSpace = -1;
+				}
+			}
+			return result.ToString();
 		}
 		private static Dinghies ParseDinghies(string value)
 		{

@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using Garvelix.Aviation.Managers;
 using System.Globalization;
 using System.IO;
+using System.Text.RegularExpressions;
 
 namespace Garvelix.Aviation
 {
@@ -579,8 +580,16 @@ namespace Garvelix.Aviation
 			information.Add( new KeyValuePair<string, string>( string.Empty, ItemE ) );
 		}
 
+		/// <summary>
+		/// Spells out DLY (daily) and the days MON to SUN of item D in words and leaves the rest
+		/// (the times) as it is: "DLY MON-FRI 0800-1600" reads "Daily Monday-Friday 0800-1600".
+		/// </summary>
 		public static string DecodeItemD( string itemD )
 		{
+			string[] abbreviations = { "DLY", "MON", "TUE", "WED", "THU", "FRI", "SAT", "SUN" };
+			string[] words = { "Daily", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday", "Sunday" };
+			for( int i = 0; i < abbreviations.Length; i++ )
+				itemD = Regex.Replace( itemD, @"\b" + abbreviations[ i ] + @"\b", words[ i ] );
 			return itemD;
 		}
 

@@ -301,7 +301,7 @@ namespace Garvelix.Aviation.Weather {
 							int newDay = Int32.Parse(part.Substring(2, 2));
 							int newHour = Int32.Parse(part.Substring(4, 2));
 							int newMinute = Int32.Parse(part.Substring(6, 2));
-							newDate = GetForwardDateTime(taf.ForecastDate, newDay, newHour);
+							newDate = GetForwardDateTime(taf.ForecastDate, newDay, newHour).AddMinutes(newMinute);
 						}
 
 						current = new TafPart(TafPartType.Becoming);

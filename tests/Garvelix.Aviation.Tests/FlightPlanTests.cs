@@ -50,6 +50,19 @@ namespace Garvelix.Aviation.Tests
 		}
 
 		[Fact]
+		public void BreaksLinesLongerThanSixtyNineCharactersAndStillParsesBack()
+		{
+			FlightPlan plan = CreatePlan();
+			plan.Route = "DCT WAL DCT MCT DCT DTY DCT BPK DCT SAM DCT GWC DCT LAM DCT BIG DCT OCK DCT";
+
+			string text = plan.ToString(true);
+
+			Assert.All(text.Split("\r\n"), delegate(string line) { Assert.InRange(line.Length, 1, 69); });
+			Assert.Contains("-N0100A020 DCT WAL DCT MCT DCT DTY DCT BPK DCT SAM DCT GWC DCT LAM\r\nDCT BIG DCT OCK DCT\r\n", text);
+			Assert.Equal(plan.Route, FlightPlan.Parse(text).Route.Replace("\n", " "));
+		}
+
+		[Fact]
 		public void WritesSplDlaCnlAndArrMessages()
 		{
 			FlightPlan plan = CreatePlan();

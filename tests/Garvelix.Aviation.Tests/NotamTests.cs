@@ -76,6 +76,8 @@ namespace Garvelix.Aviation.Tests
 			Assert.False(exercise.UntilEstimated);
 			Assert.Equal(new VerticalPosition(VerticalPositionType.FlightLevel, 50), exercise.VerticalGeometry.Top);
 			Assert.DoesNotContain("F)", exercise.ItemE);
+			Assert.EndsWith("(Daily Monday-Friday 0800-1600)", Notam.Parse("Q) EGTT/QWELW/V/BO/W/000/050/5130N00100W010\nA) EGTT B) " + Time(-2) + " C) PERM\n" +
+				"D) DLY MON-FRI 0800-1600\nE) MIL EXERCISE").GetFriendlyEffective());
 			Assert.Equal("Exercises XX", NotamInterpretation.GetNotamDescription(Notam.Parse("Q) EGTT/QWEXX/V/BO/W/000/050/\nA) EGTT B) " + Time(0))));
 		}
 

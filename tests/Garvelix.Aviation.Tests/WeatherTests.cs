@@ -44,7 +44,7 @@ namespace Garvelix.Aviation.Tests
 		[Fact]
 		public void DecodesATafAndFindsThePartInForce()
 		{
-			Taf taf = Taf.Parse("2026/03/10 05:00\nTAF EGLL 100500Z 1006/1112 24010KT 9999 SCT030 TEMPO 1008/1012 4000 -SHRA BECMG 1012/1014 30015KT FM101800 32020G30KT 8000 BKN020 PROB30 1102/1106 0800 FG=");
+			Taf taf = Taf.Parse("2026/03/10 05:00\nTAF EGLL 100500Z 1006/1112 24010KT 9999 SCT030 TEMPO 1008/1012 4000 -SHRA BECMG 1012/1014 30015KT FM101830 32020G30KT 8000 BKN020 PROB30 1102/1106 0800 FG=");
 
 			Assert.Equal("EGLL", taf.Entity.Identifier);
 			Assert.Equal(new DateTime(2026, 3, 10, 6, 0, 0), taf.FromDate);
@@ -59,6 +59,7 @@ namespace Garvelix.Aviation.Tests
 			Assert.Same(parts[0], Assert.Single(temporary));
 			Assert.Equal(WeatherType.Showers, new List<WeatherInformation>(parts[0].Weather)[0].Type);
 			Assert.Same(parts[1], taf.GetPart(new DateTime(2026, 3, 10, 15, 0, 0), out temporary));
+			Assert.Same(parts[1], taf.GetPart(new DateTime(2026, 3, 10, 18, 15, 0), out temporary));
 			Assert.Empty(temporary);
 			TafPart evening = taf.GetPart(new DateTime(2026, 3, 10, 19, 0, 0), out temporary);
 			Assert.Equal(320, evening.Wind.Direction);
