@@ -152,9 +152,18 @@ namespace Garvelix.Aviation
 		public override int GetHashCode()
 		{
 			return
-				position.GetHashCode() ^
+				StoredPosition( position ).GetHashCode() ^
 				radius.GetHashCode() ^
 				effectiveDate.GetHashCode();
+		}
+
+		/// <summary>
+		/// The position at the precision Serialize stores it with (floats), so that a saved notam
+		/// equals the same notam issued again.
+		/// </summary>
+		static EarthPosition StoredPosition( EarthPosition position )
+		{
+			return new EarthPosition( (float)position.LongitudeInDegrees, (float)position.LatitudeInDegrees );
 		}
 
 		public override bool Equals( object obj )
@@ -175,7 +184,7 @@ namespace Garvelix.Aviation
 				( traffic2 == that.traffic2 ) &&
 				( scope2 == that.scope2 ) &&
 				( purpose == that.purpose ) &&
-				( position == that.position ) &&
+				( StoredPosition( position ) == StoredPosition( that.position ) ) &&
 				( radius == that.radius ) &&
 				( effectiveDate == that.effectiveDate ) &&
 				( untilDate == that.untilDate ) &&

@@ -132,7 +132,8 @@ namespace Garvelix.Aviation.Tests
 			FirBriefing briefing = new FirBriefing(IcaoEntity.GetIcaoEntity("EGTT"), Now);
 			briefing.Notams.AddRange(new Notam[] { RunwayClosed(), exercise });
 			manager.Add(briefing);
-			manager.HideNotam(exercise);
+			// The runway closure's position, 5128N 00028W, is not exact in the floats it is saved as.
+			manager.HideNotam(briefing.Notams[0]);
 
 			MemoryStream stream = new MemoryStream();
 			manager.Serialize(stream, NotamManager.CURRENTVERSION);
@@ -142,8 +143,12 @@ namespace Garvelix.Aviation.Tests
 
 			FirBriefing loadedBriefing = Assert.Single(loaded.GetPackages());
 			Assert.Equal(new string[] { "RWY 09L/27R CLSD", exercise.ItemE }, loadedBriefing.Notams.ConvertAll(n => n.ItemE).ToArray());
-			Assert.True(loaded.IsNotamHidden(loadedBriefing.Notams[1]));
-			Assert.False(loaded.IsNotamHidden(loadedBriefing.Notams[0]));
+			Assert.True(loaded.IsNotamHidden(loadedBriefing.Notams[0]));
+			Assert.False(loaded.IsNotamHidden(loadedBriefing.Notams[1]));
+			FirBriefing fresh = new FirBriefing(IcaoEntity.GetIcaoEntity("EGTT"), Now.AddHours(1));
+			fresh.Notams.AddRange(new Notam[] { RunwayClosed(), Exercise() });
+			loaded.Add(fresh);
+			Assert.True(loaded.IsNotamHidden(fresh.Notams[0]));
 
 			MemoryStream single = new MemoryStream();
 			exercise.Serialize(new BinaryWriter(single, Encoding.UTF8), NotamManager.CURRENTVERSION);
