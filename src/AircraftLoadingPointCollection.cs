@@ -57,6 +57,14 @@ namespace Garvelix.Aviation
 			point.Aircraft = null;
 			this.OnCollectionChanged();
 		}
+		protected override void SetItem(int index, LoadingPointBase item)
+		{
+			LoadingPointBase point = this[index];
+			base.SetItem(index, item);
+			point.Aircraft = null;
+			item.Aircraft = this.owner;
+			this.OnCollectionChanged();
+		}
 		#endregion
 	}
 }

@@ -215,7 +215,7 @@ namespace Garvelix.Aviation
 				try
 				{
 				// "arm coma weight coma arm coma weight...
-					string[] envelope = reader.GetAttribute("Envelope").Split(',');
+					string[] envelope = reader.GetAttribute("Envelope").Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 					List<KeyValuePair<double, double>> loadEnvelope = new List<KeyValuePair<double, double>>();
 					// The list must hold an even number of items; an odd count fails at i + 1, and
 					// the error is wrapped with the raw attribute text.

@@ -58,8 +58,7 @@ namespace Garvelix.Aviation
 					throw new ArgumentNullException ("value");
 				if (value.Length > 20)
 					throw new ArgumentException ("Colour of dinghies must be twenty characters or fewer.");
-				// Only the CR LF pair is searched for here.
-				if (value.IndexOf ("\r\n") != -1)
+				if (value.IndexOfAny (new char[] { '\r', '\n' }) != -1)
 					throw new ArgumentException ("Colour of dinghies cannot contain newlines.");
 				// Upper-casing with the invariant culture gives the same stored text whatever the
 				// user's locale.

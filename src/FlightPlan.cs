@@ -15,7 +15,8 @@ namespace Garvelix.Aviation
 		
 		/// <summary>
 		/// Set only inside Deserialize so that the Other and AircraftColourAndMarkings setters skip
-		/// their AFTN character checks for stored data.
+		/// their AFTN character checks for stored data, and a draft's empty identifiers, type and
+		/// zero EET load back.
 		/// </summary>
 		private bool deserializing = false;
 		
@@ -55,7 +56,7 @@ namespace Garvelix.Aviation
 					throw new ArgumentNullException("value");
 				if (value.Length > 7)
 					throw new ArgumentException("Aircraft identification must be seven characters or fewer.");
-				if (value.Length == 0)
+				if (value.Length == 0 && !deserializing)
 					throw new ArgumentException("Aircraft identification must be specified.");
 				if (ValueContainsNonLetterOrDigits(value))
 					throw new ArgumentException("Aircraft identification must contain only letters and digits.");
@@ -83,7 +84,7 @@ namespace Garvelix.Aviation
 			{
 				if (value == null)
 					throw new ArgumentNullException("value");
-				if (value.Length > 4 || value.Length < 2)
+				if (value.Length > 4 || (value.Length < 2 && !(deserializing && value.Length == 0)))
  					throw new ArgumentException("Aircraft type must be between two and four characters.");
 				if (ValueContainsNonLetterOrDigits(value))
  					throw new ArgumentException("Aircraft type must contain only letters and digits.");
@@ -134,7 +135,7 @@ namespace Garvelix.Aviation
 			{
 				if (value == null)
 					throw new ArgumentNullException("value");
-				if (value.Length != 4)
+				if (value.Length != 4 && !(deserializing && value.Length == 0))
 					throw new ArgumentException("Departure aerodrome identifier must be four characters.");
  				departureAerodromeIdentifier = value.ToUpper(CultureInfo.InvariantCulture);
 			}
@@ -147,7 +148,7 @@ namespace Garvelix.Aviation
 			{
 				if (value == null)
 					throw new ArgumentNullException("value");
-				if (value.Length != 4)
+				if (value.Length != 4 && !(deserializing && value.Length == 0))
 					throw new ArgumentException("Destination aerodrome identifier must be four characters.");
  				destinationAerodromeIdentifier = value.ToUpper(CultureInfo.InvariantCulture);
 			}
@@ -259,9 +260,9 @@ namespace Garvelix.Aviation
 			get { return estimatedEnrouteTime; }
 			set
 			{
-				// Valid range is one minute to 99 hours. TimeSpan.Zero is the field default but
-				// cannot be assigned back.
-				if (value.TotalMinutes < 1 || value.TotalHours > 99)
+				// Valid range is one minute to 99 hours. TimeSpan.Zero is the field default and
+				// is assigned back only while deserializing a draft.
+				if ((value.TotalMinutes < 1 && !(deserializing && value == TimeSpan.Zero)) || value.TotalHours > 99)
 					throw new ArgumentException("Estimated enroute time is invalid.");
 				estimatedEnrouteTime = value;
 			}
@@ -399,8 +400,8 @@ namespace Garvelix.Aviation
 				throw new ArgumentException("xml");
 			FlightPlan fp = new FlightPlan();
 			// Attributes are assigned through the public setters, so a missing attribute gives
-			// null and throws, as do out-of-range values. Only the AFTN character checks are
-			// skipped.
+			// null and throws, as do out-of-range values. Only the AFTN character checks and the
+			// checks on a draft's empty fields and zero EET are skipped.
 			fp.deserializing = true;
 			
 			fp.FlightRules = ParseFlightRules(reader.GetAttribute("FlightRules"));
@@ -508,7 +509,7 @@ namespace Garvelix.Aviation
 			// HHmm without a culture uses the current culture's digits and separators. With a
 			// Gregorian culture this is e.g. "0930".
 			dla.Append("(DLA-" + AircraftIdentification + "-" + this.DepartureAerodromeIdentifier + newDepartureTime.ToString("HHmm") + "-" + DestinationAerodromeIdentifier + "-");
-			dla.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+			dla.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
 			dla.Append(")");
 			return dla.ToString();
 		}
@@ -524,7 +525,7 @@ namespace Garvelix.Aviation
 			cnl.Append("(CNL-" + AircraftIdentification + "-" + this.DepartureAerodromeIdentifier + departureTime.ToString("HHmm") + "-" + DestinationAerodromeIdentifier + "-");
 			// DOF always comes from the plan's own DepartureTime, even when a different departure
 			// time is passed in.
-			cnl.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+			cnl.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
 			cnl.Append(")");
 			return cnl.ToString();
 		}
@@ -537,7 +538,7 @@ namespace Garvelix.Aviation
 			StringBuilder arr = new StringBuilder();
 			arr.Append("(ARR-" + AircraftIdentification + "-" + this.DepartureAerodromeIdentifier + "-");
 			arr.Append(DestinationAerodromeIdentifier + arrivalTime.ToString("HHmm") + "-");
-			arr.Append("DOF/" + DepartureTime.ToString("yyMMdd"));
+			arr.Append("DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
 			arr.Append(")");
 			return arr.ToString();
 		}
@@ -563,7 +564,7 @@ namespace Garvelix.Aviation
 			// A DOF is added only when Other does not already contain one, so a user-supplied date
 			// is never duplicated.
 			if (Other.IndexOf("DOF/", StringComparison.InvariantCultureIgnoreCase) == -1)
-				fp.Append(" DOF/" + DepartureTime.ToString("yyMMdd"));
+				fp.Append(" DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
 			fp.Append("\r\n");
 			fp.Append(ToSupplementaryInformationString() + ")");
 			return EnsureLineLength(fp.ToString());
@@ -582,13 +583,14 @@ namespace Garvelix.Aviation
 				fp.Append(NumberOfAircraft.ToString(CultureInfo.InvariantCulture));
 			fp.Append(AircraftType + "/" + FormatWakeTurbulenceCategory(WakeTurbulenceCategory) + "-" + Equipment1 + "/" + Equipment2 + "\r\n");
 			fp.Append("-" + this.DepartureAerodromeIdentifier + DepartureTime.ToString("HHmm") + "\r\n");
-			// Speed is zero-padded to four digits and level to three, e.g. Knots 100 at Altitude
-			// 20 gives "N0100A020". VFR replaces the level group entirely.
-			fp.Append("-" + FormatCruisingSpeedType(CruisingSpeedType) + CruisingSpeedValue.ToString("0000", CultureInfo.InvariantCulture));
+			// Speed is zero-padded to four digits (three for Mach) and level to three (four for
+			// metric levels), e.g. Knots 100 at Altitude 20 gives "N0100A020". VFR replaces the
+			// level group entirely.
+			fp.Append("-" + FormatCruisingSpeedType(CruisingSpeedType) + CruisingSpeedValue.ToString(CruisingSpeedType == CruisingSpeedType.Mach ? "000" : "0000", CultureInfo.InvariantCulture));
 			if (CruisingLevelType == CruisingLevelType.Vfr)
 				fp.Append("VFR");
 			else
-				fp.Append(FormatCruisingLevelType(CruisingLevelType) + CruisingLevelValue.ToString("000", CultureInfo.InvariantCulture));
+				fp.Append(FormatCruisingLevelType(CruisingLevelType) + CruisingLevelValue.ToString(CruisingLevelType == CruisingLevelType.StandardLevel || CruisingLevelType == CruisingLevelType.Metric ? "0000" : "000", CultureInfo.InvariantCulture));
 			fp.Append(" " + Route + "\r\n");
 			fp.Append("-" + DestinationAerodromeIdentifier + FormatTimeSpan(EstimatedEnrouteTime));
 			if (AlternateAerodrome1Identifier.Length != 0)
@@ -598,7 +600,7 @@ namespace Garvelix.Aviation
 			fp.Append("\r\n");
 			fp.Append("-" + Other);
 			if (Other.IndexOf("DOF/", StringComparison.InvariantCultureIgnoreCase) == -1)
-				fp.Append(" DOF/" + DepartureTime.ToString("yyMMdd"));
+				fp.Append(" DOF/" + DepartureTime.ToString("yyMMdd", CultureInfo.InvariantCulture));
 			if (includeSupplementary)
 			{
 				fp.Append("\r\n");
@@ -1231,10 +1233,9 @@ namespace Garvelix.Aviation
 				return null;
 			string speedAndLevel = flightplan.Substring(pos2, pos - pos2);
 			
-			// The level starts at the first F, A, S, M or V in the speed and level group. Speed
-			// prefixes N, M and K come first, so a Mach speed such as "M082F350" matches the M at
-			// index 0 and is read as a metric level.
-			int speedLevelPos = speedAndLevel.IndexOfAny(new char[] { 'F', 'A', 'S', 'M', 'V' });
+			// The level starts at the first F, A, S, M or V after the speed prefix N, M or K, so a
+			// Mach speed such as "M082F350" gives the level F350.
+			int speedLevelPos = speedAndLevel.IndexOfAny(new char[] { 'F', 'A', 'S', 'M', 'V' }, 1);
 			if (speedLevelPos == -1)
 				return null;
 			CruisingLevelType cruisingLevelType = ParseCruisingLevelType(speedAndLevel.Substring(speedLevelPos, 1));

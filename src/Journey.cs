@@ -846,14 +846,13 @@ namespace Garvelix.Aviation {
 		}
 		
 		public void ApplyMinimumAltitude(double altitude) {
-			// Flight levels are hundreds of feet-style units, so integer division truncates: an
-			// altitude of 4550 gives a minimum of 4551 and FL45. The level can stay below the
-			// requirement when it is not an exact multiple of 100.
+			// Flight levels are hundreds of feet, so the required level is rounded up: an altitude
+			// of 4550 gives FL46.
 			int requiredMinimum = (int)Math.Ceiling(altitude);
 			if (this.Level.Type == VerticalPositionType.Metres && this.Level.Value < requiredMinimum) {
 				this.Level = new VerticalPosition(requiredMinimum);
-			} else if (this.Level.Type == VerticalPositionType.FlightLevel && this.Level.Value < requiredMinimum / 100) {
-				this.Level = new VerticalPosition(VerticalPositionType.FlightLevel, requiredMinimum / 100);
+			} else if (this.Level.Type == VerticalPositionType.FlightLevel && this.Level.Value < (requiredMinimum + 99) / 100) {
+				this.Level = new VerticalPosition(VerticalPositionType.FlightLevel, (requiredMinimum + 99) / 100);
 			}
 		}
 		

@@ -53,6 +53,17 @@ namespace Garvelix.Aviation
 			this.OnCollectionChanged();
 		}
 
+		protected override void SetItem(int index, RhumbLineLeg item)
+		{
+			RhumbLineLeg old = this.Items[index];
+			base.SetItem(index, item);
+			old.SetJourney(null);
+			old.SetStart(null);
+			old.Finish = null;
+			item.SetJourney(this.journey);
+			this.OnCollectionChanged();
+		}
+
 		protected override void ClearItems()
 		{
 			// The journey is detached before the base clear empties the list being enumerated.

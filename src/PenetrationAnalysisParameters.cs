@@ -177,7 +177,7 @@ namespace Garvelix.Aviation
     /// </summary>
     public class PenetrationCalculationCancellationToken
     {
-        bool cancelled = false;
+        volatile bool cancelled = false;
         /// <summary>
         /// Gets or sets a value that indicates whether the calculation is to be stopped.
         /// </summary>

@@ -213,7 +213,8 @@ namespace Garvelix.Aviation
         public CourseBase GetLegFromDistance(double miles, out double distanceAlongLeg)
         {
             double currentDistance = 0;
-            foreach (CourseBase course in Routes)
+            // A null routes array, which the four-argument constructor allows, has no legs.
+            foreach (CourseBase course in Routes ?? new CourseBase[] { })
             {
                 if (miles <= currentDistance + course.Distance)
                 {

@@ -46,10 +46,8 @@ namespace Garvelix.Aviation
             {
                 if (value != EarthPosition.Unknown)
                 {
-                    // Rejects latitudes above 90 outright. The longitude checks run only when the
-                    // grouped latitude-below-minus-90 test holds or longitude is below -180, so a
-                    // valid latitude with longitude above 180 passes.
-                    if (value.LatitudeInDegrees > 90 || (value.LatitudeInDegrees < -90 && value.LongitudeInDegrees > 180 || value.LongitudeInDegrees < -180))
+                    // Rejects a latitude outside -90 to 90 or a longitude outside -180 to 180.
+                    if (value.LatitudeInDegrees > 90 || value.LatitudeInDegrees < -90 || value.LongitudeInDegrees > 180 || value.LongitudeInDegrees < -180)
                     {
                         throw new ArgumentException("Invalid position: " + value.ToPlainString());
                     }

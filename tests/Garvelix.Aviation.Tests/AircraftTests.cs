@@ -68,6 +68,8 @@ namespace Garvelix.Aviation.Tests
 			loaded.HoldingMinutes = 30;
 			Aircraft.Find(new Aircraft[] { loaded }, aircraft, out mismatch);
 			Assert.True(mismatch);
+			aircraft.WeightCogEnvelope = new List<KeyValuePair<double, double>>();
+			Assert.Empty(Load(aircraft.Serialize()).WeightCogEnvelope);
 		}
 
 		[Fact]
@@ -110,6 +112,13 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(1, changes);
 			aircraft.EndBulkChanges();
 			Assert.Equal(2, changes);
+
+			LoadingPointBase pilot = aircraft.LoadingPoints[0];
+			WeightLoadingPoint instructor = new WeightLoadingPoint("Instructor", 80, 0, 0);
+			aircraft.LoadingPoints[0] = instructor;
+			Assert.Equal(3, changes);
+			Assert.Null(pilot.Aircraft);
+			Assert.Same(aircraft, instructor.Aircraft);
 		}
 
 		[Fact]

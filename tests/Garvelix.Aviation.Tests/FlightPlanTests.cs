@@ -47,6 +47,9 @@ namespace Garvelix.Aviation.Tests
 
 			Assert.Equal("(FPL-GABCD-VG\r\n-C172/L-SDFGY/S\r\n-EGCC1200\r\n-N0100A020 DCT WAL DCT\r\n-EGJJ0130 EGHH\r\n-DEP/ROLAT DOF/261220)", plan.ToString());
 			Assert.EndsWith("DOF/261220\r\n-E/0400 P/2 R/V J/L D/02 012 ORANGE A/WHITE C/SMITH)", plan.ToString(true));
+			plan.CruisingSpeedType = CruisingSpeedType.Mach;
+			plan.CruisingSpeedValue = 82;
+			Assert.Contains("\r\n-M082A020 DCT", plan.ToString());
 		}
 
 		[Fact]
@@ -92,6 +95,9 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal("ROLAT", FlightPlan.GetItem18Section(item18, "DEP"));
 			Assert.Null(FlightPlan.GetItem18Section(item18, "RMK"));
 			Assert.Null(FlightPlan.Parse("(CNL-GABCD-EGCC1200-EGJJ)"));
+			plan = FlightPlan.Parse("(FPL-GABCD-IS\r\n-B738/M-SDFGY/S\r\n-EGCC1200\r\n-M078F350 DCT WAL DCT\r\n-EGJJ0130\r\n-0)", out item18);
+			Assert.Equal(CruisingLevelType.FlightLevel, plan.CruisingLevelType);
+			Assert.Equal(350, plan.CruisingLevelValue);
 		}
 
 		[Fact]
@@ -106,6 +112,9 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(plan.Endurance, loaded.Endurance);
 			Assert.True(loaded.Dinghies.Cover == plan.Dinghies.Cover && loaded.Dinghies.Colour == "ORANGE");
 			Assert.True(loaded.LifeJackets.Light && loaded.EmergencyRadio.Vhf && !loaded.EmergencyRadio.Uhf);
+			FlightPlan draft = FlightPlan.Deserialize(new FlightPlan().Serialize());
+			Assert.Equal(string.Empty, draft.AircraftIdentification);
+			Assert.Equal(TimeSpan.Zero, draft.EstimatedEnrouteTime);
 		}
 
 		[Fact]

@@ -95,6 +95,7 @@ namespace Garvelix.Aviation.Tests
 			Assert.True(crossing.EndsAfterRouteFinishes);
 			PassedEntityPenetration penetration = Assert.Single(crossing.Penetrations);
 			Assert.Equal(this.results.Parameters.TotalDistance, penetration.ExitedDistance, 6);
+			Assert.Equal(EarthPosition.Unknown, new PenetrationCalculationParameters(null, new AirspaceEntity[] { zone }, null, null).GetPosition(1));
 		}
 
 		[Fact]

@@ -180,6 +180,9 @@ namespace Garvelix.Aviation.Tests
 			Journey single = CreateJourney(new TestDataSupply(), London, Paris);
 			single.Legs[0].SetNewLevel(new VerticalPosition(VerticalPositionType.FlightLevel, 65));
 			Assert.Equal(new VerticalPosition(VerticalPositionType.FlightLevel, 65), single.Level);
+			single.Level = new VerticalPosition(VerticalPositionType.FlightLevel, 40);
+			single.ApplyMinimumAltitude(4550);
+			Assert.Equal(new VerticalPosition(VerticalPositionType.FlightLevel, 46), single.Level);
 			Assert.Throws<ArgumentException>(delegate { single.Level = VerticalPosition.Invalid; });
 		}
 
@@ -216,6 +219,15 @@ namespace Garvelix.Aviation.Tests
 			Assert.Single(trip.Journeys);
 			Assert.Equal(3, joined.Legs.Count);
 			Assert.Equal(middle, joined.FinishPosition);
+
+			RhumbLineLeg replaced = joined.Legs[1];
+			int changes = 0;
+			joined.RouteChanged += delegate { changes++; };
+			joined.Legs[1] = new RhumbLineLeg(new Turningpoint(London));
+			Assert.Equal(1, changes);
+			Assert.Same(joined, joined.Legs[1].Journey);
+			Assert.Null(replaced.Journey);
+			Assert.Equal(RhumbLine.CalculateDistance(London, middle), joined.Legs[2].Distance, 6);
 		}
 
 		[Fact]
