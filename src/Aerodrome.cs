@@ -26,7 +26,7 @@ namespace Garvelix.Aviation
         public const int LONGRUNWAYSCALETHRESHOLD = 2 * 1000 * 1000;
         public const int VLONGRUNWAYSCALETHRESHOLD = 3 * 1000 * 1000;
 
-        private float elevation;
+        private float elevation = float.NaN;
         private string telephone = string.Empty;
         private string email = string.Empty;
         private string landingFee = string.Empty;

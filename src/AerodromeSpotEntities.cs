@@ -37,9 +37,9 @@ namespace Garvelix.Aviation
     {
         private AirfieldBusinessType type;
         private string name;
-        private string website;
-        private string email;
-        private string telephone;
+        private string website = string.Empty;
+        private string email = string.Empty;
+        private string telephone = string.Empty;
 
         public AirfieldBusiness(EarthPosition position, AirfieldBusinessType type, string text)
             : base(position, AirfieldSpotEntityType.Business)
@@ -63,7 +63,7 @@ namespace Garvelix.Aviation
         {
             base.GetInformation(information, serviceProvider);
 
-            // Throws if a field never appeared in the text, because that field stays null.
+            // A field that never appeared in the text stays empty and is left out.
             if (this.Website.Length != 0)
             {
                 information.Add(new KeyValuePair<string, string>("Website", this.Website));
@@ -85,7 +85,7 @@ namespace Garvelix.Aviation
             return this.Name;
         }
 
-        public string Name
+        public override string Name
         {
             get { return this.name; }
         }

@@ -776,9 +776,9 @@ namespace Garvelix.Aviation
 				if (geo.FineRotation != 0.0f)
 				{
 					writer.WriteAttributeString("AspectRatio", geo.MapAspectRatio.ToString("f6", CultureInfo.InvariantCulture));
-					// The rotation is written with one decimal, so a value such as 0.04 becomes
-					// "0.0". It is then read back as zero and the orientation is not shifted back.
-					writer.WriteAttributeString("FineRotation", geo.FineRotation.ToString("f1", CultureInfo.InvariantCulture));
+					// Six decimals, so a small rotation such as 0.04 reads back non-zero and the
+					// orientation is shifted back.
+					writer.WriteAttributeString("FineRotation", geo.FineRotation.ToString("f6", CultureInfo.InvariantCulture));
 				}
 				foreach (GeoReferencePoint referencePoint in geo.Points)
 				{

@@ -78,7 +78,7 @@ namespace Garvelix.Aviation
                     traffics.Add("Fixed-Wing");
                 }
 
-                // Names follow a fixed order, e.g. Glider|FixedWing with ", " gives "Gliders,
+                // Names follow a fixed order, e.g. Gliders|NormalPoweredAircraft with ", " gives "Gliders,
                 // Fixed-Wing"; unknown flags alone give an empty string.
                 return String.Join(separator, traffics.ToArray());
             }

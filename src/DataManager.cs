@@ -377,6 +377,7 @@ namespace Garvelix.Aviation
 				}
 				this.magneticDeclination = value;
 				RadioAid.SetMagneticDeclinationCalculator(this.magneticDeclination);
+				Garvelix.Aviation.Loaders.AerodromeLoader.SetMagneticDeclinationCalculator(this.magneticDeclination);
 			}
 		}
 
@@ -568,7 +569,15 @@ namespace Garvelix.Aviation
 			// loadingCharts guard above.
 			this.loadingChartsInitial = initial;
 			
-			Thread analysisThread = new Thread(this.AnalyseCharts);
+			Thread analysisThread = new Thread(delegate() {
+				try {
+					this.AnalyseCharts();
+				} catch {
+					// A failed analysis must not block every later reload.
+					this.loadingCharts = false;
+					throw;
+				}
+			});
 			analysisThread.IsBackground = true;
 			// Only non-initial reloads drop to BelowNormal priority; the first load keeps normal
 			// priority so the opening charts appear sooner.
@@ -675,10 +684,12 @@ namespace Garvelix.Aviation
 			}
 			this.BackgroundLoadStatusFinish();
 			// Cleared only after the finish status has been enqueued; an exception thrown earlier
-			// in this method leaves it true and blocks every later reload.
+			// in this method is cleared by the thread's catch. A reload may start as soon as the
+			// flag is cleared, so whether this load was the initial one is read first.
+			bool initial = this.loadingChartsInitial;
 			this.loadingCharts = false;
 
-			if(this.loadingChartsInitial) {
+			if(initial) {
 				this.OnPostBackgroundLoad(EventArgs.Empty);
 			}
 		}

@@ -52,12 +52,12 @@ namespace Garvelix.Aviation
             uint b2 = (uint)((i & 0x03F000) >> 12);
             uint b3 = (uint)((i & 0xFC0000) >> 18);
 
-            // Each six-bit value is an offset from 'A', so 0 gives "A" and 25 gives "Z"; values
-            // above 25 give characters past 'Z'.
-            string c0 = new string(new char[] { (char)(b0 + (uint)'A') });
-            string c1 = new string(new char[] { (char)(b1 + (uint)'A') });
-            string c2 = new string(new char[] { (char)(b2 + (uint)'A') });
-            string c3 = new string(new char[] { (char)(b3 + (uint)'A') });
+            // Each six-bit value is an offset from 'A', so 0 gives "A" and 25 gives "Z"; 26 to 35
+            // give the digits "0" to "9", and values above 35 give characters past 'Z'.
+            string c0 = new string(new char[] { GetIdentifierCharacter(b0) });
+            string c1 = new string(new char[] { GetIdentifierCharacter(b1) });
+            string c2 = new string(new char[] { GetIdentifierCharacter(b2) });
+            string c3 = new string(new char[] { GetIdentifierCharacter(b3) });
             
             // The decoded string still goes through validation in the constructor, so a non-letter
             // result can throw ArgumentException.
@@ -103,10 +103,19 @@ namespace Garvelix.Aviation
         
         private static byte GetCharacter(char c)
         {
-            // Only 'A' to 'Z' map into 0..25; digits pass validation but wrap to large values
-            // here, and only the low six bits survive packing.
+            // 'A' to 'Z' map into 0..25 and '0' to '9' into 26..35; any other letter keeps only
+            // its low six bits, so it cannot spill into the next character.
+            if (c >= '0' && c <= '9')
+                return (byte)(c - '0' + 26);
             c -= (char)'A';
-            return (byte)c;
+            return (byte)(c & 0x3F);
+        }
+
+        private static char GetIdentifierCharacter(uint b)
+        {
+            if (b >= 26 && b <= 35)
+                return (char)(b - 26 + (uint)'0');
+            return (char)(b + (uint)'A');
         }
 
         /// <summary>

@@ -26,13 +26,12 @@ namespace Garvelix.Aviation
 		{
 			// Every message is also written to the console before it is stored.
 			Console.WriteLine(message.Text);
+            // The timestamp is set before the message is visible in the list.
+            message.Logged = DateTime.Now;
             lock (this.SyncRoot)
             {
                 messages.Add(message);
             }
-            // The timestamp is set after the message is already visible in the list, so a
-            // concurrent reader may briefly see the default Logged value.
-            message.Logged = DateTime.Now;
 			OnMessageAdded(new MessageEventArgs(message));
 			OnMessagesChanged(EventArgs.Empty);
 		}

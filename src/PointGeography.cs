@@ -128,7 +128,7 @@ namespace Garvelix.Aviation
 		public PoiType Type
 		{ get { return type; } }
 
-		public string Name
+		public override string Name
 		{ get { return name; } }
 
 		public override int MapLayer

@@ -71,12 +71,12 @@ namespace Garvelix.Aviation
 
             // A precise bearing needs surveyed thresholds at both ends; it points from this
             // threshold towards the opposite one.
-            if (ThresholdPosition != EarthPosition.Unknown && this == runway.BaseEnd
+            if (ThresholdPosition != EarthPosition.Unknown && runway != null && this == runway.BaseEnd
                 && runway.FarEnd != null && runway.FarEnd.ThresholdPosition != EarthPosition.Unknown)
             {
                 return GreatCircle.CalculateHeading (ThresholdPosition, runway.FarEnd.ThresholdPosition);
             }
-            else if (ThresholdPosition != EarthPosition.Unknown && this == runway.FarEnd
+            else if (ThresholdPosition != EarthPosition.Unknown && runway != null && this == runway.FarEnd
                      && runway.BaseEnd.ThresholdPosition != EarthPosition.Unknown)
             {
                 return GreatCircle.CalculateHeading (ThresholdPosition, runway.BaseEnd.ThresholdPosition);
@@ -172,12 +172,12 @@ namespace Garvelix.Aviation
         {
             get
             {
-                if (ThresholdPosition != EarthPosition.Unknown && this == runway.BaseEnd
+                if (ThresholdPosition != EarthPosition.Unknown && runway != null && this == runway.BaseEnd
                     && runway.FarEnd != null && runway.FarEnd.ThresholdPosition != EarthPosition.Unknown)
                 {
                     return (float) GreatCircle.CalculateHeading (ThresholdPosition, runway.FarEnd.ThresholdPosition);
                 }
-                else if (ThresholdPosition != EarthPosition.Unknown && this == runway.FarEnd
+                else if (ThresholdPosition != EarthPosition.Unknown && runway != null && this == runway.FarEnd
                          && runway.BaseEnd.ThresholdPosition != EarthPosition.Unknown)
                 {
                     return (float) GreatCircle.CalculateHeading (ThresholdPosition, runway.BaseEnd.ThresholdPosition);

@@ -77,9 +77,10 @@ namespace Garvelix.Aviation.Managers
         {
             foreach (Aerodrome aerodrome in entities)
             {
-                // Removing an aerodrome drops whichever entry holds its ICAO code, even if that
-                // entry is a different aerodrome added later with the same code.
-                if ((aerodrome.IcaoEntity != null) && aerodromesByIcao.ContainsKey(aerodrome.IcaoEntity))
+                // Removing an aerodrome drops its ICAO entry only while the entry is this
+                // aerodrome, not a different one added later with the same code.
+                Aerodrome indexed;
+                if ((aerodrome.IcaoEntity != null) && aerodromesByIcao.TryGetValue(aerodrome.IcaoEntity, out indexed) && indexed == aerodrome)
                 {
                     aerodromesByIcao.Remove(aerodrome.IcaoEntity);
                 }

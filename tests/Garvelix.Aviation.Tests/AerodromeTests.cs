@@ -109,6 +109,9 @@ namespace Garvelix.Aviation.Tests
 			Assert.Same(far, manager.FindByIcao(IcaoEntity.GetIcaoEntity("EGBB")));
 			Assert.Same(near, manager.FindNearest(new EarthPosition(-1.4, 51.5), 10));
 			Assert.Null(manager.FindNearest(new EarthPosition(-3, 51.5), 10));
+			Assert.False(new Aerodrome("Strip", new EarthPosition(-1, 51), null, "XS").HasElevation);
+			IcaoEntity numbered = IcaoEntity.GetIcaoEntity("EG01");
+			Assert.Same(numbered, IcaoEntity.FromBytes(numbered.ToBytes(), 0));
 		}
 	}
 }

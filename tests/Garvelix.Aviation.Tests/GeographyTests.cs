@@ -190,6 +190,17 @@ namespace Garvelix.Aviation.Tests
 		}
 
 		[Fact]
+		public void APointOfInterestAndABusinessAreNamedAndDescribedAsEntities()
+		{
+			Entity castle = new PointOfInterest(new PositionGeometry(new EarthPosition(-0.6, 51.48)), PoiType.Castle, "Windsor");
+			Entity club = new AirfieldBusiness(new EarthPosition(-0.6, 51.48), AirfieldBusinessType.FlyingClub, "n:Aero Club|t:01234 567890");
+
+			Assert.Equal("Windsor", castle.Name);
+			Assert.Equal("Aero Club", club.Name);
+			Assert.Contains("Telephone", club.ToString(EntityInformationFormattingType.PlainText));
+		}
+
+		[Fact]
 		public void AShapesFileWithAWrongKeyGivesNothing()
 		{
 			MemoryStream stream = new MemoryStream(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 });

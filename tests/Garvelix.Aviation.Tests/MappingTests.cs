@@ -56,6 +56,8 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(2500, VerticalPosition.Parse(levels[2]).GetAltitude(0));
 			EarthPosition second = ScrapingUtilities.FindCleanCoordinateMatches("FROM N4530.5 E01230.25 TO N453012 E0123045")[1];
 			Assert.Equal(45 + 30 / 60.0 + 12 / 3600.0, second.LatitudeInDegrees, 9);
+			EarthPosition south = Assert.Single(ScrapingUtilities.FindCleanCoordinateMatches("ARP 3330S,15130E"));
+			Assert.Equal(new EarthPosition(151.5, -33.5), south);
 		}
 
 		[Fact]

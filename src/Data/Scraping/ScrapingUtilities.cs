@@ -280,10 +280,10 @@ namespace Garvelix.Aviation.Data.Scraping
         /// </returns>
         public static string CleanCoordinate(string originalCoordinate)
         {
-            // A comma directly after N is the separator between latitude and longitude, so it is
-            // parked as "N^" while every other comma becomes a decimal point, then restored. A
-            // comma after S is not protected and becomes a dot.
-            originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace(",", ".").Replace("N^", "N,");
+            // A comma directly after N or S is the separator between latitude and longitude, so it
+            // is parked as "N^" or "S^" while every other comma becomes a decimal point, then
+            // restored.
+            originalCoordinate = originalCoordinate.Replace("N,", "N^").Replace("S,", "S^").Replace(",", ".").Replace("N^", "N,").Replace("S^", "S,");
             // Read before non-coordinate characters are stripped, so index 2 still reflects the
             // raw match; a match shorter than three characters throws.
             bool startsWithOneDigitCoordinates = originalCoordinate[2] == ' ';
