@@ -285,7 +285,8 @@ namespace Garvelix.Aviation
 			// offset; the kind is forced to Utc so comparisons against DateTime.UtcNow in
 			// HasExpired stay consistent.
 			DateTime effectiveDate = DateTime.SpecifyKind( DateTime.FromFileTimeUtc( reader.ReadInt64() ), DateTimeKind.Utc );
-			DateTime untilDate = DateTime.SpecifyKind( DateTime.FromFileTimeUtc( reader.ReadInt64() ), DateTimeKind.Utc );
+			long untilFileTime = reader.ReadInt64();
+			DateTime untilDate = untilFileTime == 0 ? DateTime.MinValue : DateTime.SpecifyKind( DateTime.FromFileTimeUtc( untilFileTime ), DateTimeKind.Utc );
 			bool untilEstimated = false;
 			// An estimated end time is stored as the real end time plus one millisecond, so a
 			// millisecond of exactly 1 marks the flag and is stripped here. Parsed times have
@@ -415,7 +416,8 @@ namespace Garvelix.Aviation
 			// 1.
 			if( UntilEstimated )
 				untilDate = untilDate.AddMilliseconds( 1 );
-			writer.Write( untilDate.ToFileTimeUtc() );
+			// No until date (DateTime.MinValue) has no file time and is written as 0.
+			writer.Write( untilDate == DateTime.MinValue ? 0L : untilDate.ToFileTimeUtc() );
 			writer.Write( ItemD );
 			writer.Write( ItemE );
 			writer.Write( ItemF );

@@ -254,7 +254,7 @@ namespace Garvelix.Aviation.Managers
                 // xPos2; otherwise it is taken from cache2 or reloaded.
                 if (this.cache1 == null || this.cache1.YPos != yPos || this.cache1.StartXPos > xPos || this.cache1.StartXPos + this.cache1.Data.Length < xPos2)
                 {
-                    if (this.cache2 != null && this.cache2.YPos == yPos && this.cache2.StartXPos >= xPos && this.cache2.StartXPos + this.cache2.Data.Length <= xPos2)
+                    if (this.cache2 != null && this.cache2.YPos == yPos && this.cache2.StartXPos <= xPos && this.cache2.StartXPos + this.cache2.Data.Length >= xPos2)
                     {
                         // swap 1 for 2
                         this.cache1 = this.cache2;

@@ -247,7 +247,7 @@ namespace Garvelix.Aviation.Managers
             {
                 if (this.cache1 == null || this.cache1.YPos != yPos || this.cache1.StartXPos > xPos || this.cache1.StartXPos + this.cache1.Data.Length < xPos2)
                 {
-                    if (this.cache2 != null && this.cache2.YPos == yPos && this.cache2.StartXPos >= xPos && this.cache2.StartXPos + this.cache2.Data.Length <= xPos2)
+                    if (this.cache2 != null && this.cache2.YPos == yPos && this.cache2.StartXPos <= xPos && this.cache2.StartXPos + this.cache2.Data.Length >= xPos2)
                     {
                         // swap 1 for 2
                         this.cache1 = this.cache2;
@@ -281,8 +281,12 @@ namespace Garvelix.Aviation.Managers
         {
             // The row argument counts from the north like the file, so it is flipped to the
             // south-based row LoadCache expects; columns 0 to 1200 give all 1201 samples.
-            var tile = LoadCache(stream, ROWS - 1 - row, 0, COLS - 1);
-            return tile.Data;
+            // The shared stream is read under the same lock as the elevation queries.
+            lock (this.syncRoot)
+            {
+                var tile = LoadCache(stream, ROWS - 1 - row, 0, COLS - 1);
+                return tile.Data;
+            }
         }
 
         static SrtmDemCache LoadCache(Stream stream, int y, int x1, int x2)
@@ -302,6 +306,9 @@ namespace Garvelix.Aviation.Managers
             for (int index = 0; index < cache.Data.Length; ++index)
             {
                 cache.Data[index] = SwapByteOrder(cache.Data[index]);
+                // -9999 becomes 0, as in the interpolated file read.
+                if (cache.Data[index] == -9999)
+                    cache.Data[index] = 0;
             }
 
             cache.XLength = cache.Data.Length;

@@ -16,7 +16,7 @@ namespace Garvelix.Aviation.Weather {
 
 		/// <summary>
 		/// Reads a runway visual range group of the form
-		/// R&lt;runway&gt;/[P|M]value[V[P|M]value][FT][U|D|N]. It returns null when a number can't
+		/// R&lt;runway&gt;/[P|M]value[V[P|M]value][U|D|N][FT]. It returns null when a number can't
 		/// be read.
 		/// </summary>
 		internal static RunwayVisualRange Parse(string data) {

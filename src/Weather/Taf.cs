@@ -211,9 +211,9 @@ namespace Garvelix.Aviation.Weather {
 						if (fromHour < 0 || fromHour > 24 || toHour < 0 || toHour > 24) {
 							taf.AddParsingError(part);
 						} else {
-							// In the HHHH form the part takes its day from the main forecast's
-							// start day.
-							current.FromDate = new DateTime(taf.FromDate.Year, taf.FromDate.Month, taf.FromDate.Day, fromHour, 0, 0);
+							// In the HHHH form the part starts at the first such hour from the main
+							// forecast's start, on the next day when the period crosses midnight.
+							current.FromDate = GetForwardDateTime(taf.FromDate, fromHour);
 							current.ToDate = GetForwardDateTime(current.FromDate, toHour);
 						}
 					} else if (Regex.IsMatch(part, @"^([0-9]{4})/([0-9]{4})$")) { //new NCEP notation (times must be valid!)
@@ -304,14 +304,16 @@ namespace Garvelix.Aviation.Weather {
 							newDate = GetForwardDateTime(taf.ForecastDate, newDay, newHour).AddMinutes(newMinute);
 						}
 
+						// FM is never probable, so it sets the probability back to 100 as BECMG does.
+						probablity = 100;
 						current = new TafPart(TafPartType.Becoming);
 						current.Probability = probablity;
 						taf.parts.Add(current);
 						current.FromDate = newDate;
 						current.ToDate = DateTime.MaxValue;
 					} else if (Regex.IsMatch(part, @"^(PROB[0-9]{2})$")) {
-						// The probability stays in force for the TEMPO, FM and DDHH/DDHH parts
-						// that follow, until BECMG sets it back to 100.
+						// The probability stays in force for the TEMPO and DDHH/DDHH parts that
+						// follow, until BECMG or FM sets it back to 100.
 						probablity = Int32.Parse(part.Substring(4, 2));
 					} else {
 						
@@ -360,9 +362,10 @@ namespace Garvelix.Aviation.Weather {
 								//NCEP has invalid DDHHmm at some forecast's beginning, will correct this with the forecast time and selecting nearest possible fromTime
 								DateTime tempDate = Metar.ParseWeatherReportMonth(part.Substring(0, 2));
 								if (taf.forecastDate != DateTime.MinValue) {
-									// The day comes from the group and the year and month from the
-									// issue time, when one is known.
-									tempDate = new DateTime(taf.forecastDate.Year, taf.forecastDate.Month, tempDate.Day);
+									// The day comes from the group and is the first such day from the
+									// day before the issue time, when one is known, so day 1 after an
+									// issue on the 31st falls in the next month.
+									tempDate = GetForwardDateTime(taf.forecastDate.Date.AddDays(-1), tempDate.Day, 0);
 								}
 
 								// curent.FromDate = day + hour

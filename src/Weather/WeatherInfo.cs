@@ -93,7 +93,7 @@ namespace Garvelix.Aviation.Weather
 		/// <summary>
 		/// Skies are clear.
 		/// </summary>
-		SkyClear = 3
+		SkyClear = 4
 	}
 
 	/// <summary>

@@ -140,8 +140,9 @@ namespace Garvelix.Aviation.Weather
 				}
 
 				// Unknown codes are passed over one character at a time, so the next pair is tried
-				// at an offset of one.
-				Debugger.Break();
+				// at an offset of one; only an attached debugger stops here.
+				if (Debugger.IsAttached)
+					Debugger.Break();
 			}
 
 			return list.ToArray();

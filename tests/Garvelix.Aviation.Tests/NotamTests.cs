@@ -159,6 +159,10 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(exercise.EffectiveDate, read.EffectiveDate);
 			Assert.True(GreatCircle.CalculateDistance(exercise.Position, read.Position) < 0.01);
 			Assert.Equal(exercise.VerticalGeometry.Top, read.VerticalGeometry.Top);
+			single = new MemoryStream();
+			Notam.Parse("Q) EGTT/QWEXX/V/BO/W/000/050/5130N00100W010\nA) EGTT B) " + Time(0)).Serialize(new BinaryWriter(single, Encoding.UTF8), NotamManager.CURRENTVERSION);
+			single.Position = 0;
+			Assert.False(Notam.Deserialize(new BinaryReader(single, Encoding.UTF8), NotamManager.CURRENTVERSION).HasUntilDate);
 		}
 
 		[Fact]

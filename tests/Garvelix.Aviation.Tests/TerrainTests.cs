@@ -40,12 +40,13 @@ namespace Garvelix.Aviation.Tests
 		{
 			string folder = Directory.CreateTempSubdirectory().FullName;
 			WriteTile(Path.Combine(folder, "W020N90.DEM"), 57600000,
-				new long[] { Srtm30Offset(1, 51), Srtm30Offset(1 + 1 / 120.0, 51), Srtm30Offset(1, 51 - 1 / 120.0), Srtm30Offset(1 + 1 / 120.0, 51 - 1 / 120.0) },
-				new short[] { 100, 200, 300, 400 });
-			// SRTM3 rows run from the north edge; 51.5N 1.5E is row 600, column 600.
+				new long[] { Srtm30Offset(1, 51), Srtm30Offset(1 + 1 / 120.0, 51), Srtm30Offset(1, 51 - 1 / 120.0), Srtm30Offset(1 + 1 / 120.0, 51 - 1 / 120.0), Srtm30Offset(1.5, 51) },
+				new short[] { 100, 200, 300, 400, 500 });
+			// SRTM3 rows run from the north edge; 51.5N 1.5E is row 600, column 600. Column 602
+			// of both rows is void (-9999), read as sea level.
 			long srtm3Offset = (600 * 1201 + 600) * 2;
 			WriteTile(Path.Combine(folder, "N51E001.hgt"), 1201 * 1201 * 2,
-				new long[] { srtm3Offset, srtm3Offset + 2, srtm3Offset - 2402, srtm3Offset - 2400 }, new short[] { 50, 50, 50, 50 });
+				new long[] { srtm3Offset, srtm3Offset + 2, srtm3Offset - 2402, srtm3Offset - 2400, srtm3Offset + 4, srtm3Offset - 2398 }, new short[] { 50, 50, 50, 50, -9999, -9999 });
 
 			using (TerrainElevationProvider terrain = new TerrainElevationProvider(new MessageLog(), folder))
 			{
@@ -55,6 +56,14 @@ namespace Garvelix.Aviation.Tests
 				Assert.True(terrain.Srtm3.IsTileInstalled(new EarthPosition(1.5, 51.5)));
 				Assert.Equal(50 * 3.2808399, terrain.GetPreciseElevationFeet(new EarthPosition(1.5, 51.5)), 6);
 				Assert.Equal(330, TerrainElevationProvider.SimplifyElevation(terrain.Srtm30.GetElevationFeet(new EarthPosition(1, 51))));
+
+				// A row cached for a narrower span is not taken for a wider one.
+				terrain.Srtm30.OptimizeForInterpolationAlongLatitude(51 + 0.5f / 120, 0.9f, 1.1f);
+				Assert.Equal(500 * 3.28084, terrain.Srtm30.GetMaximumElevation(new EarthClippingRegion(0.9, 51, 1.6, 51)), 1);
+				EarthPosition besideVoid = new EarthPosition(1.5 + 1.5 / 1200, 51.5 + 0.5 / 1200);
+				Assert.Equal(25, terrain.Srtm3.GetInterpolatedElevationMetres(besideVoid), 6);
+				terrain.Srtm3.OptimizeForInterpolationAlongLatitude((float)besideVoid.LatitudeInDegrees, 1.49f, 1.51f);
+				Assert.Equal(25, terrain.Srtm3.GetInterpolatedElevationMetres(besideVoid), 6);
 			}
 			Directory.Delete(folder, true);
 		}

@@ -39,6 +39,8 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(CloudCoverageDescription.Cavok, cavok.CloudCoverage & CloudCoverageDescription.Cavok);
 			Assert.Equal(-2, cavok.TemperatureInformation.Temperature);
 			Assert.Empty(cavok.CloudLayers);
+			Metar clear = Metar.Parse("2026/03/10 09:50\r\nEGPF 100950Z 05008KT 9999 SKC 05/01 Q1020");
+			Assert.Equal(CloudCoverageDescription.None, clear.CloudCoverage & (CloudCoverageDescription.Cavok | CloudCoverageDescription.NoSignificantCloud));
 		}
 
 		[Fact]
@@ -64,6 +66,11 @@ namespace Garvelix.Aviation.Tests
 			TafPart evening = taf.GetPart(new DateTime(2026, 3, 10, 19, 0, 0), out temporary);
 			Assert.Equal(320, evening.Wind.Direction);
 			Assert.Null(taf.GetPart(new DateTime(2026, 3, 12, 0, 0, 0), out temporary));
+
+			Taf overnight = Taf.Parse("2026/03/10 17:00\nTAF EGLL 101700Z 101806 24010KT 9999 SCT030 TEMPO 0204 4000 -SHRA PROB30 TEMPO 0405 0800 FG FM110500 30015KT 9999 BKN020=");
+			Assert.Equal(new DateTime(2026, 3, 11, 2, 0, 0), new List<TafPart>(overnight.Parts)[0].FromDate);
+			Assert.Equal(300, overnight.GetPart(new DateTime(2026, 3, 11, 5, 30, 0), out temporary).Wind.Direction);
+			Assert.Equal(new DateTime(2026, 5, 1, 1, 0, 0), Taf.Parse("2026/04/30 23:00\nTAF EGLL 302300Z 010110 24010KT 9999 SCT030=").FromDate);
 		}
 
 		[Fact]
@@ -81,6 +88,7 @@ namespace Garvelix.Aviation.Tests
 			Assert.Equal(15, between.Speed, 6);
 			Assert.Equal(Velocity.Invalid, grid.GetWind(new EarthPosition(-3, 50)));
 			Assert.Equal(data, grid.Serialize());
+			Assert.Equal(data, grid.CreateSubGrid(new EarthClippingRegion(0, 51, 1, 50)).Serialize());
 
 			string layerType, layerValue;
 			WindGrid.GetLayerDetails(new VerticalPosition(3000), out layerType, out layerValue);

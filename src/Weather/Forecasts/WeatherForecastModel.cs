@@ -118,9 +118,8 @@ namespace Garvelix.Aviation.Weather.Forecasts
 
             foreach (ModelEpochFile mef in this.Files)
             {
-                // The scan matches case-sensitively while the cache ignores case. A differently
-                // cased name is therefore found only after the exact path has been looked up once.
-                if (mef.Path == filename)
+                // The scan ignores case, as the cache does.
+                if (string.Equals(mef.Path, filename, StringComparison.InvariantCultureIgnoreCase))
                 {
                     // Cached entries are never removed, so a file later taken out of Files is
                     // still returned.

@@ -65,10 +65,11 @@ namespace Garvelix.Aviation.Weather.Forecasts
         /// <returns>A new WindGrid containing the sub-grid</returns>
         public WindGrid CreateSubGrid(EarthClippingRegion region)
         {
-            // Point counts are truncated, not rounded. For example, west 10 to east 20.7 with a
-            // 0.5 increment gives (int)21.4 = 21 points.
-            int newLongPointCount = (int)((region.FurthestEast - region.FurthestWest) / this.gridModel.LongitudeIncrement);
-            int newLatPointCount = (int)((region.FurthestNorth - region.FurthestSouth) / this.gridModel.LatitudeIncrement);
+            // Point counts take the intervals, truncated, plus the first point, so edges on grid
+            // points are kept. For example, west 10 to east 20.7 with a 0.5 increment gives
+            // (int)21.4 + 1 = 22 points.
+            int newLongPointCount = (int)((region.FurthestEast - region.FurthestWest) / this.gridModel.LongitudeIncrement) + 1;
+            int newLatPointCount = (int)((region.FurthestNorth - region.FurthestSouth) / this.gridModel.LatitudeIncrement) + 1;
 
             WindGrid subGrid = new WindGrid(region.FurthestWest, region.FurthestSouth, newLongPointCount, newLatPointCount, this.gridModel.LongitudeIncrement, this.gridModel.LatitudeIncrement);
             subGrid.velocities = new Velocity[newLongPointCount * newLatPointCount];
