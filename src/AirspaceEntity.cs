@@ -89,7 +89,7 @@ namespace Garvelix.Aviation
         {
             // Seven characters is the length of the "ddd.ddd" frequency alone, so shorter text
             // can't hold one.
-            if ( this.RadioContact != null && this.RadioContact.Length > 7 )
+            if ( this.RadioContact != null && this.RadioContact.Length >= 7 )
             {
                 string radioContactString = this.RadioContact;
 

@@ -82,7 +82,9 @@ namespace Garvelix.Aviation
                 return true;
             }
 
-            return Math.Abs(track1 - track2) >= 0.5d; // 0.5 degrees tolerance
+            // The difference is taken round the circle, so 359.8 and 0.1 are 0.3 apart.
+            double difference = Math.Abs(track1 - track2) % 360;
+            return Math.Min(difference, 360 - difference) >= 0.5d; // 0.5 degrees tolerance
         }
 
         /// <summary>

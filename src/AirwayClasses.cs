@@ -301,16 +301,15 @@ namespace Garvelix.Aviation
 				segments[i].FinishPosition = segments[i].StartPosition;
 				segments[i].StartPosition = swap;
 			}
-			if (!CalculateSegmentJunctionPoints(segments, true)) {
-				return false;
-			}
+			// The list is put back in order even when the inward pass fails.
+			bool inwardCalculated = CalculateSegmentJunctionPoints(segments, true);
 			segments.Reverse();
 			for (int i = 0; i < segments.Count; ++i) {
 				EarthPosition swap = segments[i].FinishPosition;
 				segments[i].FinishPosition = segments[i].StartPosition;
 				segments[i].StartPosition = swap;
 			}
-			return true;
+			return inwardCalculated;
 		}
 
 		/// <summary>

@@ -83,7 +83,7 @@ namespace Garvelix.Aviation
                 // Declination is taken at the first point for the current date. True heading minus
                 // declination gives the magnetic heading, so 090 true with 3 degrees east
                 // declination gives 087.
-                float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)this.segmentGroup.Segments[0].StartPosition.LatitudeInDegrees, (int)this.segmentGroup.Segments[0].StartPosition.LongitudeInDegrees, 0f, out warning);
+                float declination = dataManager.MagneticDeclination.CalculateDeclination(DateTime.UtcNow, (float)this.segmentGroup.Segments[0].StartPosition.LatitudeInDegrees, (float)this.segmentGroup.Segments[0].StartPosition.LongitudeInDegrees, 0f, out warning);
                 string trackValue = string.Empty;
                 if (segmentGroup.Direction == AirwayDirection.Unidirectional || segmentGroup.Direction == AirwayDirection.Forwards)
                     trackValue += FormattingOptions.Default.FormatAngle(GreatCircle.CalculateHeading(segmentGroup.Segments[0].StartPosition, segmentGroup.Segments[0].FinishPosition) - declination);

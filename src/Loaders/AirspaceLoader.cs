@@ -633,9 +633,8 @@ namespace Garvelix.Aviation.Loaders
 
                             AirspaceClassification possOverride;
                             AirspaceType parsedType = ParseType(lineValue, out possOverride);
-                            // An unrecognised type marks the pending airspace to be dropped rather
-                            // than failing the load. The commit clears this flag once that
-                            // airspace is passed.
+                            // An unrecognised type marks the airspaces of its section to be dropped
+                            // rather than failing the load. The flag holds until the next TYPE line.
                             ignore = (parsedType == AirspaceType.Unknown);
                             if (!ignore)
                             {
@@ -1063,7 +1062,6 @@ namespace Garvelix.Aviation.Loaders
                 }
 
                 steps.Clear();
-                ignore = false;
 
 				// Shape type falls back to polygon, so circle or arc state does not carry over.
 				geometryType = GeometryType.Polygon;

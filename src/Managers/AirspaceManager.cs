@@ -210,11 +210,12 @@ namespace Garvelix.Aviation.Managers
             {
                 if (airspace.Type == AirspaceType.Fir && IcaoEntity.IsValidIdentifier(airspace.Identifier))
                 {
-                    // As with aerodromes, removal is by code, so it can remove a different FIR
-                    // that was registered later with the same code.
+                    // As with aerodromes, the entry goes only while it is this FIR, not a
+                    // different one registered later with the same code.
                     IcaoEntity icao = IcaoEntity.GetIcaoEntity(airspace.Identifier);
 
-                    if (flightInformationRegions.ContainsKey(icao))
+                    AirspaceEntity registered;
+                    if (flightInformationRegions.TryGetValue(icao, out registered) && registered == airspace)
                     {
                         flightInformationRegions.Remove(icao);
                     }

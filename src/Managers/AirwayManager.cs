@@ -181,9 +181,12 @@ namespace Garvelix.Aviation.Managers
             mappedSegmentGroups.Remove(airwayPackage);
 
             // Ensure airway segment group lookup is updated aswell
+            // An entry that a newer package has taken over for the same group stays.
             foreach (AirwaySegmentGroupEntity entity in segmentGroupsToRemove)
             {
-                segmentGroupEntityLookup.Remove(entity.SegmentGroup);
+                AirwaySegmentGroupEntity mapped;
+                if (segmentGroupEntityLookup.TryGetValue(entity.SegmentGroup, out mapped) && mapped == entity)
+                    segmentGroupEntityLookup.Remove(entity.SegmentGroup);
             }
 
             OnAirwaysChanged(EventArgs.Empty);

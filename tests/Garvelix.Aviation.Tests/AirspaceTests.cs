@@ -61,6 +61,10 @@ namespace Garvelix.Aviation.Tests
 			ComplexGeometryArcStep arc = Assert.IsType<ComplexGeometryArcStep>(outline.Steps[1]);
 			Assert.True(arc.Clockwise);
 			Assert.Equal(AirspaceClassification.G, airspaces[2].Classification);
+			string unknownSection = "TYPE=BALLOON\n" +
+				"TITLE=One\nBASE=SFC\nTOPS=2000\nPOINT=N510000 W0010000\nPOINT=N511000 W0010000\nPOINT=N511000 W0005000\n" +
+				"TITLE=Two\nBASE=SFC\nTOPS=2000\nPOINT=N520000 W0010000\nPOINT=N521000 W0010000\nPOINT=N521000 W0005000\n";
+			Assert.Equal(3, Load(AirspaceText + unknownSection).Length);
 
 			MemoryStream text = new MemoryStream();
 			AirspaceLoader.SaveAirspace(text, airspaces);
