@@ -379,18 +379,16 @@ namespace Garvelix.Aviation
         /// <returns></returns>
         public FlightPerformanceCruiseProfile GetCheapestCruiseProfile()
         {
-            // The name notwithstanding, this tracks the lowest fuel burn seen so far.
-            var maxConsumption = double.MaxValue;
+            double lowestFuelBurn = double.MaxValue;
             FlightPerformanceCruiseProfile cheapest = null;
 
-            foreach (var cruise in performanceProfiles)
+            foreach (FlightPerformanceCruiseProfile profile in performanceProfiles)
             {
-                FlightPerformanceCruiseProfile profile = cruise as FlightPerformanceCruiseProfile;
                 // A strict less-than keeps the earliest profile when fuel burns tie. An empty list
                 // returns null.
-                if (profile != null && profile.FuelBurn < maxConsumption)
+                if (profile != null && profile.FuelBurn < lowestFuelBurn)
                 {
-                    maxConsumption = profile.FuelBurn;
+                    lowestFuelBurn = profile.FuelBurn;
                     cheapest = profile;
                 }
             }
@@ -1026,9 +1024,8 @@ namespace Garvelix.Aviation
         public string GetFuelUnits()
         {
             FormattingOptions fo = CreateFuelFormatting();
-            // Any measurement type other than LiquidVolume is labelled with mass units here.
-            String str = this.FuelMeasurementType == FuelMeasurementType.Volume ? fo.GetLiquidVolumeUnits() : fo.GetMassUnits();
-            return str;
+            // Any measurement type other than Volume is labelled with mass units here.
+            return this.FuelMeasurementType == FuelMeasurementType.Volume ? fo.GetLiquidVolumeUnits() : fo.GetMassUnits();
         }
 
         /// <summary>

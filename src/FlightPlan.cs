@@ -1017,7 +1017,7 @@ namespace Garvelix.Aviation
 			// where COM needs Z or U, and NAV needs Z.
 			if (Equipment1.IndexOf('Z') != -1 && Other.IndexOf("COM/") == -1 && Other.IndexOf("NAV/") == -1 && Other.IndexOf("DAT/") == -1)
 			{
-				message = "The additional equipment you have selected for your aircraft must be detailed in the Extra Information box with one of the COM/, NAV/ or DAT/ keywords. For example, \"NAV/IPAD WITH SKYDEMON\".";
+				message = "The additional equipment you have selected for your aircraft must be detailed in the Extra Information box with one of the COM/, NAV/ or DAT/ keywords. For example, \"NAV/IPAD WITH PELROZO\".";
 				return false;
 			}
 			
@@ -1133,8 +1133,7 @@ namespace Garvelix.Aviation
 			if (end == -1 || end <= start)
 				return null;
 			
-			string value = item18.Substring(start + section.Length + 1, end - start - section.Length - 1);
-			return value;
+			return item18.Substring(start + section.Length + 1, end - start - section.Length - 1);
 		}
 		
 		public static FlightPlan Parse(string flightplan)

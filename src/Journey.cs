@@ -469,8 +469,7 @@ namespace Garvelix.Aviation {
 			
 			// This fallback can potentially cause totally inconsistent results with the model we have; where times of arrival/fuel consumption was
 			// used in calculations around windshear
-			result = FlightData.Calculate(leg, DataSupply, CruiseProfile, DateTime.UtcNow);
-			return result;
+			return FlightData.Calculate(leg, DataSupply, CruiseProfile, DateTime.UtcNow);
 		}
 
 		public Turningpoint Start {
@@ -813,7 +812,6 @@ namespace Garvelix.Aviation {
 			
 			if (Alternate != null) {
 				Alternate.SetStart(last);
-				last = Alternate.Finish;
 			}
 		}
 		

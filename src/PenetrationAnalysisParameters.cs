@@ -250,7 +250,6 @@ namespace Garvelix.Aviation
 
         double beginsDistance;
         double endsDistance;
-        bool penetrated;
         bool endsAfterRouteFinishes;
 
         /// <summary>
