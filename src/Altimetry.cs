@@ -33,8 +33,8 @@ namespace Garvelix.Aviation
 		public static double ConvertImperialFlightLevelToPressure(int flightLevel)
 		{
 			if (flightLevel < 0) throw new ArgumentOutOfRangeException("flightLevel");
-			double heightInFeets = flightLevel * 100;
-			return ConvertAltitudeToPressure(heightInFeets);
+			double heightInFeet = flightLevel * 100;
+			return ConvertAltitudeToPressure(heightInFeet);
 		}
 
 		public static double ConvertAltitudeToPressure(double altitudeFeet)
@@ -46,14 +46,12 @@ namespace Garvelix.Aviation
 			{
 				// Equation for stratosphere
 				double a = 0.00015769559454148903 * (altitudeMeters - 11000);
-				double p = 226.32 * Math.Exp(-a);
-				return p;
+				return 226.32 * Math.Exp(-a);
 			}
 			else
 			{
 				// Equation for troposphere
-				double p = (Math.Pow(1 - 0.0065 * altitudeMeters / TemperatureSeaLevel, 5.2561)) * PressureSeaLevel;
-				return p;
+				return (Math.Pow(1 - 0.0065 * altitudeMeters / TemperatureSeaLevel, 5.2561)) * PressureSeaLevel;
 			}
 		}
 
@@ -72,11 +70,10 @@ namespace Garvelix.Aviation
 			fac = 1 - fac;
 			fac /= 0.0065;
 			fac *= TemperatureSeaLevel;
-			double feets = fac / 0.3048;
+			double feet = fac / 0.3048;
 			// Rounded to the nearest 500 ft; for example 1013.25 hPa gives 0 and about 697 hPa
 			// gives 10000.
-			int level = (int)(Math.Round(feets / 500) * 500);
-			return level;
+			return (int)(Math.Round(feet / 500) * 500);
 		}
 	}
 }

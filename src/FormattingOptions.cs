@@ -700,8 +700,7 @@ namespace Garvelix.Aviation
             double result;
             if (this.TryParseDouble(input, out result))
             {
-                result = this.ConvertSpeedBack(result);
-                return result;
+                return this.ConvertSpeedBack(result);
             }
             else
                 return double.NaN;
@@ -1114,8 +1113,7 @@ namespace Garvelix.Aviation
             double result;
             if (this.TryParseDouble(input, out result))
             {
-                result = this.ConvertVerticalDistanceBack(result);
-                return result;
+                return this.ConvertVerticalDistanceBack(result);
             }
             else
                 return double.NaN;

@@ -945,7 +945,7 @@ namespace Garvelix.Aviation
 				{
 					foreach( string affectedAirspace in itemA.Split( ' ' ) )
 					{
-						if( IcaoEntity.IsValidIdentifier( affectedAirspace ) == true )
+						if( IcaoEntity.IsValidIdentifier( affectedAirspace ) )
 						{
 							notamData.itemA.Add( IcaoEntity.GetIcaoEntity( affectedAirspace ) );
 						}
@@ -1274,9 +1274,7 @@ namespace Garvelix.Aviation
 				radius = 999;
 			}
 
-			Notam notamDataFromQLine = new Notam( code1And2, geometryPoint, radius, Int32.Parse( lowerLimit ), Int32.Parse( upperLimit ), fir, traffic, scope, purpose );
-
-			return notamDataFromQLine;
+			return new Notam( code1And2, geometryPoint, radius, Int32.Parse( lowerLimit ), Int32.Parse( upperLimit ), fir, traffic, scope, purpose );
 		}
 
 		#endregion

@@ -232,8 +232,7 @@ namespace Garvelix.Aviation.Weather
                 else if (Regex.IsMatch(currentPart, @"^VV((///)|([0-9]{3}))(CB|TCU)?$", RegexOptions.IgnoreCase))
                 {
                     // vertical visibility
-                    VerticalVisibility vert = VerticalVisibility.Parse(currentPart);
-                    newMetar.verticalVisibility = vert;
+                    newMetar.verticalVisibility = VerticalVisibility.Parse(currentPart);
                 }
                 else if (Regex.IsMatch(currentPart, @"^" + TemperatureInformation.Regex + @"$"))
                 {
@@ -317,7 +316,7 @@ namespace Garvelix.Aviation.Weather
             if (americanVisibilityMatch.Success)
             {
                 // Need to replace
-                float realNumber = int.Parse(americanVisibilityMatch.Value.Substring(0, 1)) + (float)int.Parse(americanVisibilityMatch.Value.Substring(2, 1)) / (float)int.Parse(americanVisibilityMatch.Value.Substring(4, 1));
+                float realNumber = int.Parse(americanVisibilityMatch.Value.Substring(0, 1)) + (float)int.Parse(americanVisibilityMatch.Value.Substring(2, 1)) / int.Parse(americanVisibilityMatch.Value.Substring(4, 1));
                 realNumber *= 1609.344f; // convert to meters
                 metarData = Regex.Replace(metarData, @"\b([0-9]{1}) ([0-9]{1})/([0-9]{1})SM\b", realNumber.ToString("0000"));
             }

@@ -126,8 +126,7 @@ namespace Garvelix.Aviation.Weather {
 			while (start.Hour != newHour) {
 				start = start.AddHours(1);
 			}
-			start = start.AddMinutes(-start.Minute);
-			return start;
+			return start.AddMinutes(-start.Minute);
 		}
 		/// <summary>
 		/// Steps forward to the next matching day and hour. An hour of 24 stops at midnight right
@@ -144,8 +143,7 @@ namespace Garvelix.Aviation.Weather {
 
 				start = start.AddHours(1);
 			}
-			start = start.AddMinutes(-start.Minute);
-			return start;
+			return start.AddMinutes(-start.Minute);
 		}
 		
 		/// <summary>
@@ -156,7 +154,7 @@ namespace Garvelix.Aviation.Weather {
 			
 			Taf taf = new Taf();
 			TafPart current = taf;
-			int probablity = 100;
+			int probability = 100;
 			bool nextTime = false;
 
 			tafData = tafData.Trim();
@@ -256,7 +254,7 @@ namespace Garvelix.Aviation.Weather {
 						// new NCEP visibility line with wind surounded by spaces (must be for fromTime first)
 						if (taf.Wind != null) {
 							current = new TafPart(TafPartType.Temporary);
-							current.Probability = probablity;
+							current.Probability = probability;
 							taf.parts.Add(current);
 						}
 
@@ -277,14 +275,14 @@ namespace Garvelix.Aviation.Weather {
 
 					} else if (part == "TEMPO") {
 						current = new TafPart(TafPartType.Temporary);
-						current.Probability = probablity;
+						current.Probability = probability;
 						taf.parts.Add(current);
 						nextTime = true; //get times
 					} else if (part == "BECMG") {
 						//from NCEP: "TEMPO standing for temporarily... BECMG standing for becoming."
-						probablity = 100;
+						probability = 100;
 						current = new TafPart(TafPartType.Becoming);
-						current.Probability = probablity;
+						current.Probability = probability;
 						taf.parts.Add(current);
 						nextTime = true;
 					//from/to is partly handled by the becmg/temp
@@ -305,16 +303,16 @@ namespace Garvelix.Aviation.Weather {
 						}
 
 						// FM is never probable, so it sets the probability back to 100 as BECMG does.
-						probablity = 100;
+						probability = 100;
 						current = new TafPart(TafPartType.Becoming);
-						current.Probability = probablity;
+						current.Probability = probability;
 						taf.parts.Add(current);
 						current.FromDate = newDate;
 						current.ToDate = DateTime.MaxValue;
 					} else if (Regex.IsMatch(part, @"^(PROB[0-9]{2})$")) {
 						// The probability stays in force for the TEMPO and DDHH/DDHH parts that
 						// follow, until BECMG or FM sets it back to 100.
-						probablity = Int32.Parse(part.Substring(4, 2));
+						probability = Int32.Parse(part.Substring(4, 2));
 					} else {
 						
 						//TAF ends with RMK or INTER.

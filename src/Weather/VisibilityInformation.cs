@@ -47,7 +47,7 @@ namespace Garvelix.Aviation.Weather {
 					int dividend = Int32.Parse(visibilityData.Substring(0, visibilityData.IndexOf('/')), CultureInfo.InvariantCulture);
 					int divisor = Int32.Parse(visibilityData.Substring(visibilityData.IndexOf('/') + 1), CultureInfo.InvariantCulture);
 					// A fraction of statute miles: 1/2SM gives 0.5 * 1609.344, about 804.7 m.
-					info.value = ((float)dividend / (float)divisor) * 1609.344f;
+					info.value = ((float)dividend / divisor) * 1609.344f;
 				} else {
 					// Whole statute miles only, because the regex in Taf.Parse allows no mixed
 					// numbers.

@@ -213,8 +213,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
 
             // The layout is row-major by latitude. Example: 360 points per row, row 2, column 5
             // gives index 725.
-            int index = gridUpLatitude * this.longitudePointCount + gridUpLongitude;
-            return index;
+            return gridUpLatitude * this.longitudePointCount + gridUpLongitude;
         }
     }
 }

@@ -182,7 +182,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
             int index, nextDirectionIndex;
             double eastPercentage, northPercentage;
 
-            bool gridPointsIndentified =
+            bool gridPointsIdentified =
                 this.gridModel.GetInterpolationGridIndices(
                     position.LongitudeInDegrees,
                     position.LatitudeInDegrees,                    
@@ -191,7 +191,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
                     out eastPercentage,
                     out northPercentage);
 
-            if (!gridPointsIndentified)
+            if (!gridPointsIdentified)
             {
                 return Velocity.Invalid;
             }
@@ -228,9 +228,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
             // fraction of the cell on each row.
             Velocity northInterpolatedWinds = InterpolateWinds(currentPointDirection2, nextPointDirection2, eastPercentage);
 
-            Velocity interpolatedResult = InterpolateWinds(eastInterpolatedWinds, northInterpolatedWinds, northPercentage);
-
-            return interpolatedResult;
+            return InterpolateWinds(eastInterpolatedWinds, northInterpolatedWinds, northPercentage);
         }
 
         /// <summary>
@@ -246,8 +244,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
             if (level.Type == VerticalPositionType.AltitudeInHundredsOfFeet)
             {
                 layerType = "A";
-                int value = level.Value;
-                switch (value)
+                switch (level.Value)
                 {
                     case 1000:
                         layerValue = "1000";
@@ -277,8 +274,7 @@ namespace Garvelix.Aviation.Weather.Forecasts
             else if (level.Type == VerticalPositionType.FlightLevel)
             {
                 layerType = "F";
-                int value = level.Value;
-                switch (value)
+                switch (level.Value)
                 {
                     case 100:
                         layerValue = "100";
