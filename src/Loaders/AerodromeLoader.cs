@@ -340,7 +340,7 @@ namespace Garvelix.Aviation.Loaders
 			cancelLoading = false;
 			byte geometryType = reader.ReadByte();
 
-			if (geometryType == (byte)0)
+			if (geometryType == 0)
 			{
 				// Spot entity.
 				AirfieldSpotEntityType entityType = (AirfieldSpotEntityType) reader.ReadByte();
@@ -418,15 +418,15 @@ namespace Garvelix.Aviation.Loaders
 				
 				switch (geometryType)
 				{
-					case ((byte)1):
-					case ((byte)2):
+					case 1:
+					case 2:
 						EarthPosition[] points = new EarthPosition[reader.ReadInt16()];
 						for (int pointIndex = 0; pointIndex < points.Length; pointIndex++)
 						{
 							points[pointIndex] = new EarthPosition(reader.ReadSingle(), reader.ReadSingle());
 						}
 
-						if (geometryType == (byte)1)
+						if (geometryType == 1)
 						{
 							geometry = new PolygonGeometry(points, GeometryLabelHint.None);
 						}
@@ -436,7 +436,7 @@ namespace Garvelix.Aviation.Loaders
 						}
 						break;
 
-					case ((byte)3):
+					case 3:
 						EarthPosition[] points2 = new EarthPosition[reader.ReadInt16()];
 						// For holed polygons the point count comes first, then the hole count as a
 						// byte, then the points, then each start index as an int16. This matches
@@ -455,15 +455,14 @@ namespace Garvelix.Aviation.Loaders
 
 						geometry = new  HolyPolygonGeometry(points2, points2[0], startIndices);
 						break;
-					case ((byte)4):
+					case 4:
 						EarthPosition centre = new EarthPosition(reader.ReadSingle(), reader.ReadSingle());
 						float radius = reader.ReadSingle();
 						geometry = new CircleGeometry(centre, radius);
 						break;
 				}
 
-				AirfieldDetail2DType detailType = (AirfieldDetail2DType)reader.ReadByte();				
-				switch (detailType)
+				switch ((AirfieldDetail2DType)reader.ReadByte())
 				{
 					case AirfieldDetail2DType.Surface:
 						return new AirfieldSurfaceDetail(geometry, (AirfieldSurfaceType)reader.ReadByte());
@@ -1409,7 +1408,7 @@ namespace Garvelix.Aviation.Loaders
 
 			// Do not overwrite the value if already set by the file by some other route - 
 			// e.g. too many runways specified.
-			if ((byte)runwayAccuracy != 0)
+			if (runwayAccuracy != 0)
 			{
 				runway.Accuracy = runwayAccuracy;
 			}
@@ -1596,7 +1595,7 @@ namespace Garvelix.Aviation.Loaders
 			throw new InvalidOperationException("Unexpected airfield traffic type encountered.");
 		}
 
-		static Comparison<Entity> cv = delegate(Entity x, Entity y) { return x.MapLayer.CompareTo(y.MapLayer); };
+		static Comparison<Entity> compareByMapLayer = delegate(Entity x, Entity y) { return x.MapLayer.CompareTo(y.MapLayer); };
 		internal static List<Entity> DelayLoadMappedEntities(AirfieldMappedEntityDelayLoader information)
 		{
 			List<Entity> entities = new List<Entity>();
@@ -1646,7 +1645,7 @@ namespace Garvelix.Aviation.Loaders
 			catch (Exception)
 			{
 				// An exception can occur if the file cannot be accessed for some reason or
-				// if the data is in a format not understood by this version of Sky Demon.
+				// if the data is in a format not understood by this version of PelroZo.
 				// However we don't care if we can't load the detail because the airfield should
 				// still work well enough without it.
 			}

@@ -111,7 +111,7 @@ namespace Garvelix.Aviation.Loaders {
 			int position = 0;
 
 			while (position < csv.Length) {
-				if (csv[position] == '"' && acceptQuotes != false) {
+				if (csv[position] == '"' && acceptQuotes) {
 					int closingQuotePosition = FindClosingQuotePosition(csv, position + 1);
 
 					if (closingQuotePosition != -1) {

@@ -92,7 +92,7 @@ namespace Garvelix.Aviation.Loaders
             {
                 // Even bytes hold name lengths and odd bytes hold importances; for town 3, the
                 // length is byte 6 and the importance is byte 7.
-                towns[i] = new Town(townNames.Substring(nameStartIndex, (int)nameLengthsAndImportances[(i * 2)]),
+                towns[i] = new Town(townNames.Substring(nameStartIndex, nameLengthsAndImportances[(i * 2)]),
                     points[i], (TownImportance)nameLengthsAndImportances[(i * 2) + 1]);
 
                 // Each name starts where the previous one ended; lengths 5, 3 and 7 give start

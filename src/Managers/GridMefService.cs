@@ -60,8 +60,7 @@ namespace Garvelix.Aviation.Managers
         {
             int x = (int)Math.Round(longitudeDegrees);
             int y = (int)Math.Round(latitudeDegrees * 2f);
-            int address = (x+180)*360+(y+180);
-            return address;
+            return (x+180)*360+(y+180);
         }
 
         /// <summary>

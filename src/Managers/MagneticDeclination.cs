@@ -12,14 +12,15 @@ namespace Garvelix.Aviation.Managers
 	internal struct MagneticDeclinationModelData
 	{
 		/// <summary>
-		/// Fields are named by position only; LineNumber holds the input line the record came from.
+		/// One record of the coefficient file: degree, order, the Gauss coefficients g and h, and
+		/// their yearly changes; LineNumber holds the input line the record came from.
 		/// </summary>
-		public int Field1;
-		public int Field2;
-		public float Field3;
-		public float Field4;
-		public float Field5;
-		public float Field6;
+		public int Degree;
+		public int Order;
+		public float G;
+		public float H;
+		public float GSecularVariation;
+		public float HSecularVariation;
 		public String Irat;
 		public int LineNumber;
 	}
@@ -92,12 +93,12 @@ namespace Garvelix.Aviation.Managers
 					if (fields.Length < 6)
 						continue;
 					MagneticDeclinationModelData record = new MagneticDeclinationModelData();
-					record.Field1 = int.Parse(fields[0], CultureInfo.InvariantCulture);
-					record.Field2 = int.Parse(fields[1], CultureInfo.InvariantCulture);
-					record.Field3 = float.Parse(fields[2], CultureInfo.InvariantCulture);
-					record.Field4 = float.Parse(fields[3], CultureInfo.InvariantCulture);
-					record.Field5 = float.Parse(fields[4], CultureInfo.InvariantCulture);
-					record.Field6 = float.Parse(fields[5], CultureInfo.InvariantCulture);
+					record.Degree = int.Parse(fields[0], CultureInfo.InvariantCulture);
+					record.Order = int.Parse(fields[1], CultureInfo.InvariantCulture);
+					record.G = float.Parse(fields[2], CultureInfo.InvariantCulture);
+					record.H = float.Parse(fields[3], CultureInfo.InvariantCulture);
+					record.GSecularVariation = float.Parse(fields[4], CultureInfo.InvariantCulture);
+					record.HSecularVariation = float.Parse(fields[5], CultureInfo.InvariantCulture);
 					record.Irat = fields.Length > 6 ? fields[6] : null;
 					record.LineNumber = lineNumber;
 					records.Add(record);
@@ -115,16 +116,16 @@ namespace Garvelix.Aviation.Managers
 		{
 			foreach (MagneticDeclinationModelData record in records)
 			{
-				int n = record.Field1;
-				int m = record.Field2;
+				int n = record.Degree;
+				int m = record.Order;
 				if (n > MaximumOrder || m > n)
 					continue;
-				this.coefficients[m, n] = record.Field3;
-				this.secularVariation[m, n] = record.Field5;
+				this.coefficients[m, n] = record.G;
+				this.secularVariation[m, n] = record.GSecularVariation;
 				if (m != 0)
 				{
-					this.coefficients[n, m - 1] = record.Field4;
-					this.secularVariation[n, m - 1] = record.Field6;
+					this.coefficients[n, m - 1] = record.H;
+					this.secularVariation[n, m - 1] = record.HSecularVariation;
 				}
 			}
 			double[,] schmidt = new double[MaximumOrder + 1, MaximumOrder + 1];

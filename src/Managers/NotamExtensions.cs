@@ -243,7 +243,7 @@ namespace Garvelix.Aviation.Managers {
 		/// </summary>
 		public static void ResolveAirspaceReference (AirspaceManager airspaceManager, NotamAirspaceReferenceRepresentation reference) {
 			reference.Resolved = true;
-			List<string> identifiers = new List<string> ();
+			List<string> identifiers;
 			if (reference.AirspaceIdentifiers != null) {
 				identifiers = new List<string>(reference.AirspaceIdentifiers);
 			} else {

@@ -212,9 +212,7 @@ namespace Garvelix.Aviation.Managers
             // Large notams are kept when they are TRAs or have a graphical shape, since those are
             // drawn as areas rather than circles. This can create and cache a representation as a
             // side effect.
-            bool result = notam.Radius <= this.mappingOptions.MaximumRadius || IsNotamTra(notam) || GetOrCreateRepresentation(notam) is NotamGraphicalRepresentation;
-
-            return result;
+            return notam.Radius <= this.mappingOptions.MaximumRadius || IsNotamTra(notam) || GetOrCreateRepresentation(notam) is NotamGraphicalRepresentation;
         }
 
         public bool NotamPassesGeneralMappingFilters(Notam notam)
@@ -278,11 +276,11 @@ namespace Garvelix.Aviation.Managers
         public bool NotamPassesGeneralFilters(Notam notam)
         {
             // Check Traffic options
-            bool passesTraffic = mappingOptions.Vfr == true && (notam.Traffic2 == NotamTraffic2.IfrVfr || notam.Traffic2 == NotamTraffic2.Vfr)
-                                 || mappingOptions.Ifr == true && (notam.Traffic2 == NotamTraffic2.Ifr || notam.Traffic2 == NotamTraffic2.IfrVfr);
+            bool passesTraffic = mappingOptions.Vfr && (notam.Traffic2 == NotamTraffic2.IfrVfr || notam.Traffic2 == NotamTraffic2.Vfr)
+                                 || mappingOptions.Ifr && (notam.Traffic2 == NotamTraffic2.Ifr || notam.Traffic2 == NotamTraffic2.IfrVfr);
 
             // Check date options
-            bool passesDate = notam.EffectiveDate < this.mappingOptions.MaxDate && (notam.UntilDate >= this.mappingOptions.MinDate || notam.UntilEstimated == true);
+            bool passesDate = notam.EffectiveDate < this.mappingOptions.MaxDate && (notam.UntilDate >= this.mappingOptions.MinDate || notam.UntilEstimated);
 
             bool passesScope = (notam.Scope2 != NotamScope2.Unknown && notam.Scope2 != NotamScope2.Checklist);
 

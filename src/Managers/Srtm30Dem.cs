@@ -319,8 +319,8 @@ namespace Garvelix.Aviation.Managers
         {
             // Examples: (-20, 40) gives "W020N40" and (140, -10) gives "E140S10".
             return
-                (tileX < 0 ? "W" : "E") + ((int)Math.Abs(tileX)).ToString("000", CultureInfo.CurrentCulture) +
-                (tileY < 0 ? "S" : "N") + ((int)Math.Abs(tileY)).ToString("00", CultureInfo.CurrentCulture);
+                (tileX < 0 ? "W" : "E") + Math.Abs(tileX).ToString("000", CultureInfo.CurrentCulture) +
+                (tileY < 0 ? "S" : "N") + Math.Abs(tileY).ToString("00", CultureInfo.CurrentCulture);
         }
 
 

@@ -127,9 +127,7 @@ namespace Garvelix.Aviation.Managers
             // use bilinear interpolation
             double height1 = elev1 + xInterp * (elev2 - elev1);
             double height2 = elev4 + xInterp * (elev3 - elev4);
-            double result = height1 + yInterp * (height2 - height1);
-
-            return result;
+            return height1 + yInterp * (height2 - height1);
         }
 
         /// <summary>
@@ -191,7 +189,7 @@ namespace Garvelix.Aviation.Managers
 
                 // Four bytes are read so one seek fetches both x and x + 1.
                 byte[] data = new byte[4];
-                stream.Seek((long)position, SeekOrigin.Begin);
+                stream.Seek(position, SeekOrigin.Begin);
                 stream.Read(data, 0, data.Length);
 
                 elev1 = SwapByteOrder(BitConverter.ToInt16(data, 0));
@@ -226,8 +224,8 @@ namespace Garvelix.Aviation.Managers
         {
             // The requested span is clamped to this tile's 40 degrees so a span crossing several
             // tiles only loads this tile's part.
-            startLonDegrees = Math.Max(startLonDegrees, (float)this.tileX);
-            finishLonDegrees = Math.Min(finishLonDegrees, (float)(this.tileX + 40));
+            startLonDegrees = Math.Max(startLonDegrees, this.tileX);
+            finishLonDegrees = Math.Min(finishLonDegrees, this.tileX + 40);
 
             double lonXPos = (startLonDegrees - this.tileX) / 40 * COLS;
             double latYPos = (this.tileY - latitudeDegrees) / 50 * ROWS;
@@ -292,7 +290,7 @@ namespace Garvelix.Aviation.Managers
             // Two bytes per sample, rows of 4800 samples; row 2, column 10 starts at byte 2*9600 +
             // 20 = 19220.
             int position = (y * COLS * 2) + (x1 * 2);
-            stream.Seek((long)position, SeekOrigin.Begin);
+            stream.Seek(position, SeekOrigin.Begin);
             // Inclusive range: x1 to x2 is x2 - x1 + 1 samples, hence the extra 2 bytes.
             byte[] data = new byte[(x2 - x1) * 2 + 2];
             stream.Read(data, 0, data.Length);
@@ -355,7 +353,7 @@ namespace Garvelix.Aviation.Managers
                 // if not, ask file
                 try
                 {
-                    stream.Seek((long)position, SeekOrigin.Begin);
+                    stream.Seek(position, SeekOrigin.Begin);
                 }
                 catch (Exception ex)
                 {

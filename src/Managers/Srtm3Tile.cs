@@ -194,7 +194,7 @@ namespace Garvelix.Aviation.Managers
                 int position = ((ROWS - 1 - y) * COLS * 2) + (x * 2);
 
                 byte[] data = new byte[4];
-                stream.Seek((long)position, SeekOrigin.Begin);
+                stream.Seek(position, SeekOrigin.Begin);
                 stream.Read(data, 0, data.Length);
 
                 elev1 = SwapByteOrder(BitConverter.ToInt16(data, 0));
@@ -225,8 +225,8 @@ namespace Garvelix.Aviation.Managers
         /// <param name="finishLonDegrees">Finish longitude of the cros-section in degrees</param>
         public void OptimizeForInterpolationAlongLatitude(float latitudeDegrees, float startLonDegrees, float finishLonDegrees)
         {
-            startLonDegrees = Math.Max(startLonDegrees, (float)this.tileX);
-            finishLonDegrees = Math.Min(finishLonDegrees, (float)(this.tileX + 1));
+            startLonDegrees = Math.Max(startLonDegrees, this.tileX);
+            finishLonDegrees = Math.Min(finishLonDegrees, this.tileX + 1);
 
             double lonXPos = (startLonDegrees - this.tileX) * 1200f;
             double latYPos = (latitudeDegrees - this.tileY) * 1200f;
@@ -293,7 +293,7 @@ namespace Garvelix.Aviation.Managers
         {
             // Same flip as the point read: cache row y is file row 1200 - y, 2402 bytes per row.
             int position = ((ROWS - 1 - y) * COLS * 2) + (x1 * 2);
-            stream.Seek((long)position, SeekOrigin.Begin);
+            stream.Seek(position, SeekOrigin.Begin);
             byte[] data = new byte[(x2 - x1) * 2 + 2];
             stream.Read(data, 0, data.Length);
 
@@ -347,7 +347,7 @@ namespace Garvelix.Aviation.Managers
                 int position = ((ROWS - 1 - y) * COLS * 2) + (x * 2);
 
                 // ask file
-                stream.Seek((long)position, SeekOrigin.Begin);
+                stream.Seek(position, SeekOrigin.Begin);
                 byte[] data = new byte[2];
                 stream.Read(data, 0, data.Length);
                 short result = SwapByteOrder(BitConverter.ToInt16(data, 0));

@@ -91,8 +91,6 @@ namespace Garvelix.Aviation.Managers
         /// </summary>
         public virtual void Dispose()
         {
-            // Check for multithreaded access
-            bool disposed = this.disposed;
             // Set object to disposed state
             this.disposed = true;
         }

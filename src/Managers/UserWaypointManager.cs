@@ -127,9 +127,7 @@ namespace Garvelix.Aviation.Managers
                     symbol = UserWaypointSymbol.Circle;
                 }
             }
-            UserWaypoint waypoint = null;
-            waypoint = new UserWaypoint(name, identifier, position, category, symbol);
-            return waypoint;
+            return new UserWaypoint(name, identifier, position, category, symbol);
         }
 
         /// <summary>
@@ -148,7 +146,7 @@ namespace Garvelix.Aviation.Managers
 
             // Advance to gpx node first to make sure we have the right file.
             // This way, no error is thrown if we were given the wrong file.
-            if (reader.ReadToFollowing("gpx") == false)
+            if (!reader.ReadToFollowing("gpx"))
             {
                 // Returns null, not an empty list, when no gpx element is found; callers must
                 // check for that.

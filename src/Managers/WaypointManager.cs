@@ -407,7 +407,7 @@ namespace Garvelix.Aviation.Managers
 
             foreach (Waypoint waypoint in waypoints)
             {
-                if (region != null && waypoint.IsInside(region) == false) continue;
+                if (region != null && !waypoint.IsInside(region)) continue;
 
                 // Check radius
                 double distance = GreatCircle.CalculateDistance(position, waypoint.Position);

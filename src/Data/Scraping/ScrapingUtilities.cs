@@ -219,8 +219,7 @@ namespace Garvelix.Aviation.Data.Scraping
             string feetFormat = @"(([0-9]{2,5})( )?((FT AGL)|(FT ASFC)|FT|AMSL|MSL|AGL))";
             // The text is upper-cased before matching, so returned values are upper-case and
             // indices refer to the upper-cased copy.
-            MatchCollection verticalMatches = Regex.Matches(data.ToUpper(), @"\b(" + restrictedFlightLevelFormat + @"|" + feetFormat + @"|SFC|GND|UNL|MSL)\b");
-            return verticalMatches;
+            return Regex.Matches(data.ToUpper(), @"\b(" + restrictedFlightLevelFormat + @"|" + feetFormat + @"|SFC|GND|UNL|MSL)\b");
         }
 
         /// <summary>
@@ -267,8 +266,7 @@ namespace Garvelix.Aviation.Data.Scraping
             // Allows an optional comma, space and slash, in that order, between latitude and
             // longitude.
             var regex = @"\b" + latitudeMatch + @"(,)?( )?(/)?" + longitudeMatch + @"\b";
-            MatchCollection coordinateMatches = Regex.Matches(data, regex);
-            return coordinateMatches;
+            return Regex.Matches(data, regex);
         }
 
         /// <summary>
