@@ -256,7 +256,7 @@ namespace Garvelix.Aviation
                 string unitName = "hPa";
                 // The pressure drop from standard sea-level pressure at the field elevation,
                 // rounded to whole hPa; a field at sea level gives 0.
-                int altimeterPressure = (int) Math.Round (1013.25 - Altimetry.ConvertAltitudeToPressure (Elevation));
+                int altimeterPressure = (int) Math.Round (Altimetry.PressureSeaLevel - Altimetry.ConvertAltitudeToPressure (Elevation));
 
                 friendlyAltitude = FormattingOptions.Default.FormatVerticalDistance (Elevation) + " (" + altimeterPressure.ToString (CultureInfo.CurrentCulture) + " " + unitName + ")";
             }

@@ -57,26 +57,26 @@ namespace Garvelix.Aviation
 
         private static IEnumerable<string> ParseContactListIntoChunks (string contactList)
         {
-            int searchi = 0;
-            int commaPosition = contactList.IndexOf (',', searchi);
+            int searchIndex = 0;
+            int commaPosition = contactList.IndexOf (',', searchIndex);
 
             while (commaPosition != -1)
             {
                 if (!IsCharacterWithinBrackets (contactList, commaPosition))
                 {
-                    string data = contactList.Substring (searchi, commaPosition - searchi);
+                    string data = contactList.Substring (searchIndex, commaPosition - searchIndex);
                     data = data.Trim ();
 
                     yield return data;
 
-                    searchi = commaPosition + 1;
+                    searchIndex = commaPosition + 1;
                 }
 
                 commaPosition = contactList.IndexOf (',', commaPosition + 1);
 
                 if (commaPosition == -1)
                 {
-                    string data = contactList.Substring (searchi, contactList.Length - searchi);
+                    string data = contactList.Substring (searchIndex, contactList.Length - searchIndex);
                     data = data.Trim ();
 
                     yield return data;

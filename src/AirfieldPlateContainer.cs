@@ -549,8 +549,7 @@ namespace Garvelix.Aviation
 
 		private static Dictionary<int, AirfieldPlatePublisher> DeserializePublishers(XmlReader reader)
 		{
-			Dictionary<int,AirfieldPlatePublisher> publishers;
-			publishers = new Dictionary<int, AirfieldPlatePublisher>();
+			Dictionary<int,AirfieldPlatePublisher> publishers = new Dictionary<int, AirfieldPlatePublisher>();
 			if (!reader.IsEmptyElement)
 			{
 				while (reader.Read())

@@ -271,8 +271,7 @@ namespace Garvelix.Aviation
 
         protected override string GetNameForDisplay()
         {
-            string name = "Traffic Guidance, " + this.GuidanceType.ToString() + ", " + this.RunwayIdentifier.ToString();
-            return name;
+            return "Traffic Guidance, " + this.GuidanceType.ToString() + ", " + this.RunwayIdentifier.ToString();
         }
     }
 }

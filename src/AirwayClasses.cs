@@ -34,9 +34,7 @@ namespace Garvelix.Aviation
 		public string GetChartNameLabel()
 		{
 			VerticalGeometry geometry = new VerticalGeometry(this.MinimumAltitude, this.MaximumAltitude);
-			string label = this.Airway.Identifier + " " + geometry.ToFriendlyVfrString();
-
-			return label;
+			return this.Airway.Identifier + " " + geometry.ToFriendlyVfrString();
 		}
 
 		public AirspaceEntity GetAirspace()
@@ -157,7 +155,7 @@ namespace Garvelix.Aviation
 		/// Widths are stored as tenths in one byte each, so 3.5 is stored as 35; 0xFF marks an
 		/// unset width, and widths of 25.5 or more do not fit in a byte.
 		/// </summary>
-		private int cleverData; // low byte: left width; next byte: right width; next byte: type; high byte: direction
+		private int packedData; // low byte: left width; next byte: right width; next byte: type; high byte: direction
 		private EarthPosition startPosition;
 		private EarthPosition finishPosition;
 
@@ -190,15 +188,15 @@ namespace Garvelix.Aviation
 		}
 
 		/// <summary>
-		/// Takes an already packed value as produced by CleverData, so a segment can be copied
+		/// Takes an already packed value as produced by PackedData, so a segment can be copied
 		/// without unpacking and packing again.
 		/// </summary>
-		public AirwayRawSegment(EarthPosition startPosition, VerticalPosition minimumAltitude, VerticalPosition maximumAltitude, int cleverData)
+		public AirwayRawSegment(EarthPosition startPosition, VerticalPosition minimumAltitude, VerticalPosition maximumAltitude, int packedData)
 		{
 			this.startPosition = startPosition;
 			this.minimumAltitude = minimumAltitude;
 			this.maximumAltitude = maximumAltitude;
-			this.cleverData = cleverData;
+			this.packedData = packedData;
 		}
 
 		private void PackData(float leftWidth, float rightWidth, AirwayType type, AirwayDirection direction)
@@ -207,12 +205,12 @@ namespace Garvelix.Aviation
 			// dropped, so 2.57 is stored as 25 and reads back as 2.5.
 			byte leftByte = float.IsNaN(leftWidth) ? (byte)(0xFF) : (byte)(leftWidth * 10);
 			byte rightByte = float.IsNaN(rightWidth) ? (byte)(0xFF) : (byte)(rightWidth * 10);
-			cleverData = (int)leftByte | ((int)rightByte << 8) | ((int)(byte)type << 16) | ((int)(byte)direction << 24);
+			packedData = leftByte | (rightByte << 8) | ((byte)type << 16) | ((byte)direction << 24);
 		}
 
-		internal int CleverData
+		internal int PackedData
 		{
-			get { return cleverData; }
+			get { return packedData; }
 		}
 
 		public EarthPosition FinishPosition
@@ -241,9 +239,9 @@ namespace Garvelix.Aviation
 		{
 			get
 			{
-				byte leftByte = (byte)cleverData;
+				byte leftByte = (byte)packedData;
 				if (leftByte != 0xFF) {
-					return ((float)leftByte) / 10f;
+					return leftByte / 10f;
 				}
 				else {
 					return float.NaN;
@@ -255,9 +253,9 @@ namespace Garvelix.Aviation
 		{
 			get
 			{
-				byte rightByte = (byte)(cleverData >> 8);
+				byte rightByte = (byte)(packedData >> 8);
 				if (rightByte != 0xFF) {
-					return ((float)rightByte) / 10f;
+					return rightByte / 10f;
 				}
 				else {
 					return float.NaN;
@@ -272,12 +270,12 @@ namespace Garvelix.Aviation
 
 		public AirwayType Type
 		{
-			get { return (AirwayType)((byte)(cleverData >> 16)); }
+			get { return (AirwayType)((byte)(packedData >> 16)); }
 		}
 
 		public AirwayDirection Direction
 		{
-			get { return (AirwayDirection)((byte)(cleverData >> 24)); }
+			get { return (AirwayDirection)((byte)(packedData >> 24)); }
 		}
 	}
 

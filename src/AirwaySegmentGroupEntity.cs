@@ -15,7 +15,7 @@ namespace Garvelix.Aviation
         /// </summary>
         /// <param name="segmentGroup">The airway segments this entity represents.</param>
         public AirwaySegmentGroupEntity(AirwaySegmentGroup segmentGroup)
-            : base((TwoDimensionalGeometry)CreateLateralGeometry(segmentGroup))
+            : base(CreateLateralGeometry(segmentGroup))
         {
             this.segmentGroup = segmentGroup;
 

@@ -231,7 +231,7 @@ namespace Garvelix.Aviation
 			foreach (GeographyEntity ge in this.GeographyManager)
 			{
 				NameLine nl = ge as NameLine;
-				if (nl != null && ((Entity)nl).Name.IndexOf(searchText, StringComparison.InvariantCultureIgnoreCase) != -1)
+				if (nl != null && nl.Name.IndexOf(searchText, StringComparison.InvariantCultureIgnoreCase) != -1)
 				{
 					yield return nl;
 				}
@@ -332,7 +332,7 @@ namespace Garvelix.Aviation
 			this.backgroundLoadingStatus = status;
 			// Collection runs only at the end of loading, when many temporary objects from chart
 			// parsing are freed.
-			if (isBackgroundLoading == false)
+			if (!isBackgroundLoading)
 				GC.Collect();
 			OnBackgroundLoadingStatusChanged(EventArgs.Empty);
 		}
@@ -1031,7 +1031,7 @@ namespace Garvelix.Aviation
 				{
 					entityPackage = PointGeographyLoader.ReadBinaryGeography(filename, stream, null);
 				} else if (filename.EndsWith(".SHAPES.SKG", StringComparison.InvariantCultureIgnoreCase)) {
-					entityPackage = ShapeGeographyLoader.ReadBinaryGeography(filename, stream, (EarthClippingRegion)null, float.NaN);
+					entityPackage = ShapeGeographyLoader.ReadBinaryGeography(filename, stream, null, float.NaN);
 				}
 				else if (filename.EndsWith(".SKG", StringComparison.InvariantCultureIgnoreCase) || filename.EndsWith(".SKG2", StringComparison.InvariantCultureIgnoreCase))
 				{

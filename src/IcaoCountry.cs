@@ -44,7 +44,7 @@ namespace Garvelix.Aviation
             {
                 // Prefixes used by aerodromes but absent from the country list are silently
                 // dropped.
-                if(flags.ContainsKey(country.Code) == true)
+                if(flags.ContainsKey(country.Code))
                 {
                     list.Add(country);
                 }

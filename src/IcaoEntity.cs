@@ -32,7 +32,7 @@ namespace Garvelix.Aviation
                 throw new ArgumentNullException("identifier"); 
             }
 
-            if (IsValidIdentifier(identifier) == false)
+            if (!IsValidIdentifier(identifier))
             {
                 throw new ArgumentException("Invalid identifier specified: " 
                     + identifier, "identifier"); 
@@ -47,10 +47,10 @@ namespace Garvelix.Aviation
             // the lowest bits.
             uint i = (uint)(bytes[offset + 0] | bytes[offset + 1] << 8 | bytes[offset + 2] << 16);
 
-            uint b0 = (uint)((i & 0x00003F) >>  0);
-            uint b1 = (uint)((i & 0x000FC0) >>  6);
-            uint b2 = (uint)((i & 0x03F000) >> 12);
-            uint b3 = (uint)((i & 0xFC0000) >> 18);
+            uint b0 = (i & 0x00003F) >>  0;
+            uint b1 = (i & 0x000FC0) >>  6;
+            uint b2 = (i & 0x03F000) >> 12;
+            uint b3 = (i & 0xFC0000) >> 18;
 
             // Each six-bit value is an offset from 'A', so 0 gives "A" and 25 gives "Z"; 26 to 35
             // give the digits "0" to "9", and values above 35 give characters past 'Z'.
@@ -107,15 +107,15 @@ namespace Garvelix.Aviation
             // its low six bits, so it cannot spill into the next character.
             if (c >= '0' && c <= '9')
                 return (byte)(c - '0' + 26);
-            c -= (char)'A';
+            c -= 'A';
             return (byte)(c & 0x3F);
         }
 
         private static char GetIdentifierCharacter(uint b)
         {
             if (b >= 26 && b <= 35)
-                return (char)(b - 26 + (uint)'0');
-            return (char)(b + (uint)'A');
+                return (char)(b - 26 + '0');
+            return (char)(b + 'A');
         }
 
         /// <summary>

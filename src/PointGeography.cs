@@ -73,7 +73,7 @@ namespace Garvelix.Aviation
 				Aerodrome airfield = dataManager.WaypointManager.AerodromeManager.FindByIcao (Icao);
 				// The object cast compares references, so any overloaded == on Aerodrome is not
 				// used.
-				if ((object) airfield != null)
+				if (airfield != null)
 				{
 					RadioStation freq = FindApproachFrequency (airfield);
 					if (freq != null)

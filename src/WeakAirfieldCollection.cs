@@ -41,7 +41,7 @@ namespace Garvelix.Aviation
 			if (this.airfieldManager == null)
 			{
 				this.airfieldManager = airfieldManager;
-                ((EntityManager<Aerodrome>)airfieldManager).EntitiesChanged += OnAirfieldsChanged;
+                airfieldManager.EntitiesChanged += OnAirfieldsChanged;
 				// Forces the first resolve, since references added before binding carry no
 				// resolved airfield or a stale one.
 				this.cacheDirty = true;

@@ -293,7 +293,7 @@ namespace Garvelix.Aviation.Loaders {
 
 						// Only the first segment's value is stored; LoadBinaryAirwaysNew gives
 						// this value to every segment of the group.
-						writer.Write(segmentGroup.Segments[0].CleverData);
+						writer.Write(segmentGroup.Segments[0].PackedData);
 						writer.Write((byte) segmentGroup.MinimumAltitude.Type);
 						writer.Write(segmentGroup.MinimumAltitude.Value);
 						writer.Write((byte) segmentGroup.MaximumAltitude.Type);
