@@ -309,8 +309,7 @@ namespace Garvelix.Aviation.Loaders {
 						}
 
 						writer.Write((short) segmentGroup.Segments.Length);
-						// Latitude is written before longitude, while LoadBinaryAirwaysNew reads
-						// longitude first, so the two swap on a round trip.
+						// Latitude is written before longitude, the order LoadBinaryAirwaysNew reads.
 						writer.Write((float) segmentGroup.Segments[0].StartPosition.LatitudeInDegrees);
 						writer.Write((float) segmentGroup.Segments[0].StartPosition.LongitudeInDegrees);
 
@@ -351,8 +350,7 @@ namespace Garvelix.Aviation.Loaders {
 						writer.Write(segmentGroup.MaximumAltitude.Value);
 						writer.Write(segmentGroup.IsEmbedded);
 						writer.Write(segmentGroup.Segments.Length);
-						// Coordinates are written latitude first, while LoadBinaryAirwaysOld reads
-						// longitude first.
+						// Coordinates are written latitude first, the order LoadBinaryAirwaysOld reads.
 						writer.Write(segmentGroup.Segments[0].StartPosition.LatitudeInDegrees);
 						writer.Write(segmentGroup.Segments[0].StartPosition.LongitudeInDegrees);
 
@@ -402,17 +400,17 @@ namespace Garvelix.Aviation.Loaders {
 
 						int numberOfSegments = reader.ReadInt16();
 						AirwayRawSegment[] segments = new AirwayRawSegment[numberOfSegments];
-						double longitude = reader.ReadSingle();
 						double latitude = reader.ReadSingle();
-						EarthPosition position = new EarthPosition(latitude, longitude);
+						double longitude = reader.ReadSingle();
+						EarthPosition position = new EarthPosition(longitude, latitude);
 
 						// Each finish position becomes the start of the next segment, so a group
 						// with n segments holds n + 1 positions.
 						for (int segmentX = 0; segmentX < numberOfSegments; segmentX++) {
 							segments[segmentX] = new AirwayRawSegment(position, minimumAltitude, maximumAltitude, relativeAerialPartsAbove);
-							longitude = reader.ReadSingle();
 							latitude = reader.ReadSingle();
-							position = new EarthPosition(latitude, longitude);
+							longitude = reader.ReadSingle();
+							position = new EarthPosition(longitude, latitude);
 							segments[segmentX].FinishPosition = position;
 						}
 
@@ -464,24 +462,24 @@ namespace Garvelix.Aviation.Loaders {
 						bool isEmbedded = reader.ReadBoolean();
 						int numberOfSegments = reader.ReadInt32();
 						AirwayRawSegment[] segments = new AirwayRawSegment[numberOfSegments];
-						double longitude = reader.ReadDouble();
 						double latitude = reader.ReadDouble();
-						EarthPosition position = new EarthPosition(latitude, longitude);
+						double longitude = reader.ReadDouble();
+						EarthPosition position = new EarthPosition(longitude, latitude);
 
 						for (int segmentX = 0; segmentX < numberOfSegments; segmentX++) {
 							segments[segmentX] = new AirwayRawSegment(position, minimumAltitude, maximumAltitude, leftWidth, rightWidth, type, AirwayDirection.Unidirectional);
-							longitude = reader.ReadDouble();
 							latitude = reader.ReadDouble();
-							position = new EarthPosition(latitude, longitude);
+							longitude = reader.ReadDouble();
+							position = new EarthPosition(longitude, latitude);
 							segments[segmentX].FinishPosition = position;
 						}
 
 						EarthPosition[] points = new EarthPosition[reader.ReadInt32()];
 
 						for (int pointX = 0; pointX < points.Length; pointX++) {
-							longitude = reader.ReadDouble();
 							latitude = reader.ReadDouble();
-							points[pointX] = new EarthPosition(latitude, longitude);
+							longitude = reader.ReadDouble();
+							points[pointX] = new EarthPosition(longitude, latitude);
 						}
 
 						VerticalGeometry verticalGeometry = new VerticalGeometry(minimumAltitude, maximumAltitude);

@@ -285,61 +285,60 @@ namespace Garvelix.Aviation.Data.Scraping
             // Read before non-coordinate characters are stripped, so index 2 still reflects the
             // raw match; a match shorter than three characters throws.
             bool startsWithOneDigitCoordinates = originalCoordinate[2] == ' ';
-            var sb = string.Empty;
+            string cleaned = string.Empty;
             for (int i = 0; i < originalCoordinate.Length; i++)
             {
                 if (char.IsDigit(originalCoordinate, i) || originalCoordinate[i] == 'N' || originalCoordinate[i] == 'S' ||
                         originalCoordinate[i] == 'E' || originalCoordinate[i] == 'W' || originalCoordinate[i] == '.')
                 {
-                    sb += originalCoordinate[i];
+                    cleaned += originalCoordinate[i];
                 }
             }
 
             // Trailing hemisphere letters (e.g. "4530N01230E") split after the N/S letter; leading
             // letters (e.g. "N4530E01230") split before the E/W letter. Either way the result
             // holds one space between latitude and longitude.
-            if (sb.EndsWith("E") || sb.EndsWith("W"))
+            if (cleaned.EndsWith("E") || cleaned.EndsWith("W"))
             {
-                int pos = sb.IndexOfAny(new char[] { 'N', 'S' });
+                int pos = cleaned.IndexOfAny(new char[] { 'N', 'S' });
                 if (pos != -1)
                 {
-                    sb = sb.Substring(0, pos + 1) + " " + sb.Substring(pos + 1);
+                    cleaned = cleaned.Substring(0, pos + 1) + " " + cleaned.Substring(pos + 1);
                 }
             }
             else
             {
-                int pos = sb.IndexOfAny(new char[] { 'E', 'W' });
+                int pos = cleaned.IndexOfAny(new char[] { 'E', 'W' });
                 if (pos != -1)
                 {
-                    sb = sb.Substring(0, pos) + " " + sb.Substring(pos);
+                    cleaned = cleaned.Substring(0, pos) + " " + cleaned.Substring(pos);
                 }
             }
 
-            int spacePos = sb.IndexOf(' ');
+            int spacePos = cleaned.IndexOf(' ');
             // A dot left just before the space comes from a trailing decimal separator and is
             // dropped; when there is a space, spacePos is never 0, because a digit or hemisphere
             // letter always precedes it.
-            if (spacePos != -1 && sb[spacePos - 1] == '.')
+            if (spacePos != -1 && cleaned[spacePos - 1] == '.')
             {
-                sb = sb.Substring(0, spacePos - 1) + sb.Substring(spacePos);
+                cleaned = cleaned.Substring(0, spacePos - 1) + cleaned.Substring(spacePos);
             }
 
-            // Despite the names, dotPos is the space position and lastDotPos is the length of the
-            // longitude part; they differ by one when the latitude part is one character shorter
-            // than the longitude part.
-            int dotPos = sb.IndexOf(' ');
-            int lastDotPos = sb.Length - dotPos - 1;
-            if (dotPos != lastDotPos - 1)
+            // The space position is the length of the latitude part; the two lengths differ by
+            // one when the latitude part is one character shorter than the longitude part.
+            int latitudeLength = cleaned.IndexOf(' ');
+            int longitudeLength = cleaned.Length - latitudeLength - 1;
+            if (latitudeLength != longitudeLength - 1)
             {
-                if (startsWithOneDigitCoordinates && dotPos - 2 == lastDotPos - 1)
+                if (startsWithOneDigitCoordinates && latitudeLength - 2 == longitudeLength - 1)
                 {
                     // Drops the first two characters when the raw text had a space at index 2 and
                     // the latitude part is two characters longer than the expected balance.
-                    sb = sb.Substring(2);
+                    cleaned = cleaned.Substring(2);
                 }
             }
 
-            return sb;
+            return cleaned;
         }
     }
 }
