@@ -1485,10 +1485,10 @@ namespace Garvelix.Aviation
             List<WeightLoadingPoint> list = new List<WeightLoadingPoint>();
             foreach (var point in LoadingPoints)
             {
-                var fuelPoint = point as WeightLoadingPoint;
-                if (fuelPoint != null)
+                var weightPoint = point as WeightLoadingPoint;
+                if (weightPoint != null)
                 {
-                    list.Add(fuelPoint);
+                    list.Add(weightPoint);
                 }
             }
 
