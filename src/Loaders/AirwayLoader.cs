@@ -392,8 +392,8 @@ namespace Garvelix.Aviation.Loaders {
 
 					for (int groupX = 0; groupX < segmentGroups.Length; groupX++) {
 						int relativeAerialPartsAbove = reader.ReadInt32();
-						VerticalPosition minimumAltitude = new VerticalPosition((VerticalPositionType) (int) reader.ReadByte(), reader.ReadInt32());
-						VerticalPosition maximumAltitude = new VerticalPosition((VerticalPositionType) (int) reader.ReadByte(), reader.ReadInt32());
+						VerticalPosition minimumAltitude = new VerticalPosition((VerticalPositionType) reader.ReadByte(), reader.ReadInt32());
+						VerticalPosition maximumAltitude = new VerticalPosition((VerticalPositionType) reader.ReadByte(), reader.ReadInt32());
 
 						// Skips the reserved int32 slot written as 0.
 						reader.ReadInt32();
@@ -457,8 +457,8 @@ namespace Garvelix.Aviation.Loaders {
 						// Widths are stored as doubles and narrowed back to float here.
 						float leftWidth = (float) reader.ReadDouble();
 						float rightWidth = (float) reader.ReadDouble();
-						VerticalPosition minimumAltitude = new VerticalPosition((VerticalPositionType) (int) reader.ReadByte(), reader.ReadInt32());
-						VerticalPosition maximumAltitude = new VerticalPosition((VerticalPositionType) (int) reader.ReadByte(), reader.ReadInt32());
+						VerticalPosition minimumAltitude = new VerticalPosition((VerticalPositionType) reader.ReadByte(), reader.ReadInt32());
+						VerticalPosition maximumAltitude = new VerticalPosition((VerticalPositionType) reader.ReadByte(), reader.ReadInt32());
 						bool isEmbedded = reader.ReadBoolean();
 						int numberOfSegments = reader.ReadInt32();
 						AirwayRawSegment[] segments = new AirwayRawSegment[numberOfSegments];
