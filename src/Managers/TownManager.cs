@@ -15,10 +15,9 @@ namespace Garvelix.Aviation.Managers
         /// </summary>
         public IEnumerable<Town> GetTownsForVirtualRadar()
         {
-            byte threshold = 5;
             foreach (Town town in this)
             {
-                if ((byte)town.Importance <= threshold)
+                if (town.Importance <= TownImportance.ShowBelow350k)
                 {
                     yield return town;
                 }
@@ -35,7 +34,7 @@ namespace Garvelix.Aviation.Managers
             int i = 0;
             foreach (Town town in allTowns)
             {
-                if ((byte)town.Importance < 6)
+                if (town.Importance < TownImportance.ShowBelow250k)
                 {
                     result[i++] = town;
                 }

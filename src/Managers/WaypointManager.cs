@@ -100,7 +100,7 @@ namespace Garvelix.Aviation.Managers
                 Town t = w as Town;
                 // Relies on the TownImportance ordering: ShowBelow350k and every value numerically
                 // below it count as interesting.
-                if (t != null && (int)t.Importance <= (int)TownImportance.ShowBelow350k) interesting = true;
+                if (t != null && t.Importance <= TownImportance.ShowBelow350k) interesting = true;
 
                 // Navaids
                 RadioAid r = w as RadioAid;
