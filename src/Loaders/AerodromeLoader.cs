@@ -1408,7 +1408,7 @@ namespace Garvelix.Aviation.Loaders
 
 			// Do not overwrite the value if already set by the file by some other route - 
 			// e.g. too many runways specified.
-			if (runwayAccuracy != 0)
+			if (runwayAccuracy != RunwayAccuracy.Unknown)
 			{
 				runway.Accuracy = runwayAccuracy;
 			}

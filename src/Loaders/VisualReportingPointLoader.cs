@@ -376,8 +376,8 @@ namespace Garvelix.Aviation.Loaders
 
                 identifiersAndFlags[index] = 0;
 
-                // Only bit 0 of the flags is kept, and it is written as the value 2.
-                if (((byte)reportingPoint.Flags & 0x1) == 0x1)
+                // Only the Mandatory flag is kept, and it is written as the value 2.
+                if ((reportingPoint.Flags & WaypointFlags.Mandatory) == WaypointFlags.Mandatory)
                 {
                     identifiersAndFlags[index] = 2;
                 }
